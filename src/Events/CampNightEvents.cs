@@ -236,7 +236,7 @@ namespace ElraNix.Events
             if (shower != currentShower) { exposed.Clear(); currentShower=shower; }
             foreach (var item in drag.Items)
             {
-                if (!item.gameObject.activeSelf || item.Kind == FuelKind.Dry) continue;
+                if (!item.gameObject.activeSelf || item.Kind == FuelKind.Paper) continue;
                 // A held item counts as exposed even over shelter.
                 if (item.InShelter && drag.Held != item) continue;
                 // Each item is soaked once per shower, or again when its Generation changes.

@@ -30,7 +30,7 @@ namespace ElraNix.Fuel
         public float SpeedMultiplier { get; set; } = 1f;
         public float IntervalMultiplier { get; set; } = 1f;
         public Func<int, FuelKind> DeliveryKindProvider { get; set; }
-        public FuelKind NextDeliveryKind { get { return FuelKind.Paper; } }
+        public FuelKind NextDeliveryKind { get { return DeliveryKindProvider != null ? DeliveryKindProvider(sequence) : FuelKind.Paper; } }
         public float CurrentSpeed { get { return speed * SpeedMultiplier; } }
         /// <summary>
         /// The doubling is always applied. Example: 3.5 s × 1 × 2 = 7 s between deliveries.

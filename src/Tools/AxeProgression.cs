@@ -27,7 +27,7 @@ namespace ElraNix.Tools
         public int HitsPerTree=>4-DisplayLevel;
         public string RomanLevel=>DisplayLevel==1?"I":DisplayLevel==2?"II":"III";
         public string HitDescription=>HitsPerTree==1?"1 сильный удар":HitsPerTree+" сильных удара";
-        public bool NoticeActive=>!run.Training&&run.Outcome==NightOutcome.Active&&run.Elapsed<noticeUntil;
+        public bool NoticeActive=>!run.Training&&run.Outcome==NightOutcome.Playing&&run.Elapsed<noticeUntil;
 
         private void Awake()=>Load();
         private void OnEnable(){fire.Restarted+=ResetNotice;}
@@ -52,7 +52,7 @@ namespace ElraNix.Tools
         {
             // Refused during training, while paused, or outside an active night. Also refused for
             // ember without the tree upgrade, or for an upgrade already owned.
-            if(run.Training||run.Paused||run.Outcome!=NightOutcome.Active||(!tree&&!treeUpgrade)||(tree?treeUpgrade:emberUpgrade))return false;
+            if(run.Training||run.Paused||run.Outcome!=NightOutcome.Playing||(!tree&&!treeUpgrade)||(tree?treeUpgrade:emberUpgrade))return false;
             var previous=Level;
             if(tree)treeUpgrade=true;else emberUpgrade=true;
             // Saved to disk at once, so an upgrade survives a quit right after the unlock.

@@ -8,7 +8,6 @@ using UnityEngine;
 /// <summary>
 /// Cycle is Standing → Falling → Stump → Regrowing → Standing. Only Standing accepts strikes.
 /// </summary>
-public enum TreePhase { Standing, Falling, Stump, Regrowing }
 [DefaultExecutionOrder(60)] // after MouseAxe has consumed input and moved the head in the same frame
 public sealed class ChoppableTree : MonoBehaviour
 {

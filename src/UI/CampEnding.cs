@@ -61,7 +61,7 @@ namespace ElraNix.UI
             // Only a won night 2 outside training starts the ending. A reset or loss undoes it.
             if (outcome == NightOutcome.Won && campaign.CurrentNight == 2 && !run.Training)
                 Begin();
-            else if (outcome == NightOutcome.None || outcome == NightOutcome.Lost)
+            else if (outcome == NightOutcome.Playing || outcome == NightOutcome.Lost)
                 Cancel();
         }
 
@@ -144,7 +144,7 @@ namespace ElraNix.UI
             if (caption) caption.SetActive(false);
             if (actions) actions.SetActive(false);
             // The HUD returns only while the night is still undecided and the menu is closed.
-            if (wasActive && run && run.Outcome == NightOutcome.None && menu && !menu.IsOpen) menu.gameHud.SetActive(true);
+            if (wasActive && run && run.Outcome == NightOutcome.Playing && menu && !menu.IsOpen) menu.gameHud.SetActive(true);
         }
     }
 }

@@ -20,7 +20,7 @@ namespace ElraNix.UI
         private string previousNotice = "";
         private void LateUpdate()
         {
-            if (events.run.Outcome != NightOutcome.None)
+            if (events.run.Outcome != NightOutcome.Playing)
             {
                 // Cleared so the first notice after the next reset counts as new and animates.
                 previousNotice = "";

@@ -97,11 +97,11 @@ namespace ElraNix.UI
                 contextLabel.color = drag.Held && burn.PlacementWarning(drag.Held).Length > 0 ? Amber : Ivory;
             }
             stateLabel.color = critical ? new Color(1f, 0.47f, 0.28f) : Ivory;
-            SetIcon(stateIcon, critical ? CampIconKind.Flame : CampIconKind.Ember, critical ? new Color(1f, 0.52f, 0.28f) : new Color(0.62f, 0.79f, 0.34f));
+            SetIcon(stateIcon, critical ? CampIconKind.Flame : CampIconKind.Flame, critical ? new Color(1f, 0.52f, 0.28f) : new Color(0.62f, 0.79f, 0.34f));
             // The tint goes red at heat 15 or less and amber at 65 or more. At heat 40 it is
             // halfway.
             heatFill.color = Color.Lerp(new Color(1f, 0.41f, 0.23f), Amber, Mathf.InverseLerp(15f, 65f, fire.Heat));
-            deliveryLabel.text = run.Outcome != NightOutcome.None ? (run.Outcome == NightOutcome.Won ? "Огонь сохранён" : "Ночь не пережита") : "Бумага через " + Mathf.CeilToInt(conveyor.SecondsToDelivery) + " с";
+            deliveryLabel.text = run.Outcome != NightOutcome.Playing ? (run.Outcome == NightOutcome.Won ? "Огонь сохранён" : "Ночь не пережита") : "Бумага через " + Mathf.CeilToInt(conveyor.SecondsToDelivery) + " с";
             var currentTool = axeLabel.text;
             // ">Топор:" matches the label after the restyling below, so the check holds on both
             // raw and styled text.
@@ -114,7 +114,7 @@ namespace ElraNix.UI
             // or ember tutorial is showing.
             var firstAxeHint = run.Elapsed < 10f && tool && tool.SuccessfulHits == 0 && !questTutorial && !eventTutorial;
             if (tool && axeHintRoot)
-                axeHintRoot.SetActive(run.Outcome == NightOutcome.None && !run.Training && !drag.Held && !axeFocused
+                axeHintRoot.SetActive(run.Outcome == NightOutcome.Playing && !run.Training && !drag.Held && !axeFocused
                     && (tool.IsHeld || (!toolOccupied && !questTutorial) || firstAxeHint));
             var separator = currentTool.IndexOf(':');
             // The "<color" check stops already-styled text from being wrapped again. The separator
@@ -153,7 +153,7 @@ namespace ElraNix.UI
                     var statusBreak = itemStatus.IndexOf('\n');
                     // When a title is shown, only the text after the first line break is kept.
                     slotStatus[slot].text = hasTitle && statusBreak >= 0 ? itemStatus.Substring(statusBreak + 1) : itemStatus;
-                    SetIcon(slotIcons[slot], item.Kind == FuelKind.DryLog ? CampIconKind.DryLog : item.Kind == FuelKind.WetLog ? CampIconKind.WetLogs : CampIconKind.Kindling, Ivory);
+                    SetIcon(slotIcons[slot], item.Kind == FuelKind.DryLog ? CampIconKind.Logs : item.Kind == FuelKind.WetLog ? CampIconKind.WetLogs : CampIconKind.Paper, Ivory);
                     switch (burn.StateOf(item))
                     {
                         case FuelBurnState.Drying: panelColor = new Color(0.42f, 0.64f, 0.62f, 0.85f); break;

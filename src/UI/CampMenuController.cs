@@ -153,8 +153,8 @@ namespace ElraNix.UI
             if (opening != null) { StopCoroutine(opening); opening = null; }
             var group = overlay.GetComponent<CanvasGroup>();
             if (group && !overlay.GetComponent<CampWindowMotion>()) group.alpha = 1f;
-            bool begin = !hasRun || run.Outcome != NightOutcome.None;
-            if (!hasRun || run.Outcome != NightOutcome.None) { run.SetPaused(false); fire.ResetFire(); hasRun = true; }
+            bool begin = !hasRun || run.Outcome != NightOutcome.Playing;
+            if (!hasRun || run.Outcome != NightOutcome.Playing) { run.SetPaused(false); fire.ResetFire(); hasRun = true; }
             else run.SetPaused(false);
             settingsCard.SetActive(false); overlay.SetActive(false); gameHud.SetActive(true);
             if (EventSystem.current) EventSystem.current.SetSelectedGameObject(null);
@@ -162,7 +162,7 @@ namespace ElraNix.UI
             if (begin && tutorial && (!campaign || campaign.CurrentNight == 1)) tutorial.BeginIfNeeded();
         }
 
-        public void Pause() { if (run.Outcome != NightOutcome.None) { ShowMain(); return; } if (hasRun) OpenHome(); }
+        public void Pause() { if (run.Outcome != NightOutcome.Playing) { ShowMain(); return; } if (hasRun) OpenHome(); }
         public void OpenSettings() { CancelInput(); overlay.SetActive(true); homeCard.SetActive(false); settingsCard.SetActive(true); gameHud.SetActive(false); Focus(musicSlider); }
         public void Back() { PlayerPrefs.Save(); OpenHome(); }
         void ThirdAction() { if (hasRun) ShowMain(); else Quit(); }
@@ -172,7 +172,7 @@ namespace ElraNix.UI
         {
             if (SettingsOpen) { Back(); return; }
             if (IsOpen) { if (hasRun) StartOrResume(); return; }
-            if (run.Outcome == NightOutcome.None) Pause(); else ShowMain();
+            if (run.Outcome == NightOutcome.Playing) Pause(); else ShowMain();
         }
 
         static void Focus(Selectable selectable)

@@ -56,7 +56,7 @@ namespace ElraNix.UI
             // The track is 620 units long: Progress 0.5 puts the marker 310 to the right of its
             // start.
             progressMarker.anchoredPosition=progressStart+Vector2.right*(620f*run.Progress);
-            deliveryLabel.text=run.Outcome==NightOutcome.Active?"НОВОЕ ТОПЛИВО: "+Mathf.CeilToInt(conveyor.SecondsToDelivery)+" с  •  ПРОПУЩЕНО: "+conveyor.MissedCount:run.Outcome==NightOutcome.Won?"РАССВЕТ • ОГОНЬ СОХРАНЁН":"НОЧЬ НЕ ПЕРЕЖИТА";
+            deliveryLabel.text=run.Outcome==NightOutcome.Playing?"НОВОЕ ТОПЛИВО: "+Mathf.CeilToInt(conveyor.SecondsToDelivery)+" с  •  ПРОПУЩЕНО: "+conveyor.MissedCount:run.Outcome==NightOutcome.Won?"РАССВЕТ • ОГОНЬ СОХРАНЁН":"НОЧЬ НЕ ПЕРЕЖИТА";
             // When the campaign is on night 2 the victory panel stays hidden even after a win.
             victoryPanel.SetActive(run.Outcome==NightOutcome.Won&&(!campaign||campaign.CurrentNight!=2));
             if(run.Outcome==NightOutcome.Won)

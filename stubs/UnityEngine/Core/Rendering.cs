@@ -1,0 +1,263 @@
+// Stand-in for the Unity engine: rendering objects that keep their state without drawing —
+// renderers, materials, property blocks, shaders, lights, line renderers, particle systems,
+// textures, sprites and Resources. Nothing is drawn.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace UnityEngine
+{
+    public sealed class Shader : Object
+    {
+        static readonly Dictionary<string, Shader> shaders = new Dictionary<string, Shader>();
+        static readonly Dictionary<string, int> ids = new Dictionary<string, int>();
+        internal static readonly Dictionary<int, string> names = new Dictionary<int, string>();
+        public static Shader Find(string name) { if (!shaders.TryGetValue(name, out var s)) shaders[name] = s = new Shader { name = name }; return s; }
+        public static int PropertyToID(string name)
+        {
+            if (!ids.TryGetValue(name, out int id)) { ids[name] = id = ids.Count + 1; names[id] = name; }
+            return id;
+        }
+        internal static string NameOf(int id) => names.TryGetValue(id, out var n) ? n : "#" + id;
+    }
+
+    /// <summary>Named colours and floats, as a shader's properties; new materials are lit white.</summary>
+    public sealed class Material : Object
+    {
+        readonly Dictionary<string, Color> colors = new Dictionary<string, Color>();
+        readonly Dictionary<string, float> floats = new Dictionary<string, float>();
+        readonly HashSet<string> keywords = new HashSet<string>();
+        public Shader shader { get; set; }
+        public Material(Shader shader) { this.shader = shader; name = shader ? shader.name : ""; colors["_BaseColor"] = colors["_Color"] = Color.white; colors["_EmissionColor"] = Color.black; }
+        public Material(Material source)
+        {
+            shader = source.shader; name = source.name;
+            foreach (var p in source.colors) colors[p.Key] = p.Value;
+            foreach (var p in source.floats) floats[p.Key] = p.Value;
+            keywords.UnionWith(source.keywords);
+        }
+        public Color color { get => GetColor("_BaseColor"); set { SetColor("_BaseColor", value); SetColor("_Color", value); } }
+        public bool HasProperty(string property) => colors.ContainsKey(property) || floats.ContainsKey(property);
+        public bool HasProperty(int id) => HasProperty(Shader.NameOf(id));
+        public Color GetColor(string property) => colors.TryGetValue(property, out var c) ? c : Color.clear;
+        public Color GetColor(int id) => GetColor(Shader.NameOf(id));
+        public void SetColor(string property, Color value) => colors[property] = value;
+        public void SetColor(int id, Color value) => SetColor(Shader.NameOf(id), value);
+        public float GetFloat(string property) => floats.TryGetValue(property, out var f) ? f : 0f;
+        public void SetFloat(string property, float value) => floats[property] = value;
+        public void EnableKeyword(string keyword) => keywords.Add(keyword);
+        public void DisableKeyword(string keyword) => keywords.Remove(keyword);
+        public bool IsKeywordEnabled(string keyword) => keywords.Contains(keyword);
+    }
+
+    public sealed class MaterialPropertyBlock
+    {
+        internal readonly Dictionary<string, Color> colors = new Dictionary<string, Color>();
+        internal readonly Dictionary<string, float> floats = new Dictionary<string, float>();
+        public bool isEmpty => colors.Count == 0 && floats.Count == 0;
+        public void Clear() { colors.Clear(); floats.Clear(); }
+        public void SetColor(string property, Color value) => colors[property] = value;
+        public void SetColor(int id, Color value) => SetColor(Shader.NameOf(id), value);
+        public Color GetColor(string property) => colors.TryGetValue(property, out var c) ? c : Color.clear;
+        public void SetFloat(string property, float value) => floats[property] = value;
+        public float GetFloat(string property) => floats.TryGetValue(property, out var f) ? f : 0f;
+        internal void CopyFrom(MaterialPropertyBlock other)
+        {
+            Clear();
+            if (other == null) return;
+            foreach (var p in other.colors) colors[p.Key] = p.Value;
+            foreach (var p in other.floats) floats[p.Key] = p.Value;
+        }
+    }
+
+    public class Renderer : Component
+    {
+        Material[] shared = new Material[0];
+        bool instanced;
+        readonly MaterialPropertyBlock whole = new MaterialPropertyBlock();
+        readonly Dictionary<int, MaterialPropertyBlock> perMaterial = new Dictionary<int, MaterialPropertyBlock>();
+        public bool enabled { get; set; } = true;
+        public bool isVisible => enabled && gameObject.activeInHierarchy;
+        public Material sharedMaterial { get => shared.Length > 0 ? shared[0] : null; set { shared = value ? new[] { value } : new Material[0]; instanced = false; } }
+        public Material[] sharedMaterials { get => (Material[])shared.Clone(); set { shared = (Material[])value.Clone(); instanced = false; } }
+        /// <summary>The first use gives this renderer its own copies of its materials.</summary>
+        public Material material
+        {
+            get { Instance(); return sharedMaterial; }
+            set { sharedMaterial = value; instanced = true; }
+        }
+        public Material[] materials { get { Instance(); return sharedMaterials; } set { sharedMaterials = value; instanced = true; } }
+        void Instance()
+        {
+            if (instanced) return;
+            instanced = true;
+            shared = shared.Select(m => m ? new Material(m) { name = m.name + " (Instance)" } : m).ToArray();
+        }
+        public bool HasPropertyBlock() => !whole.isEmpty || perMaterial.Values.Any(b => !b.isEmpty);
+        public void SetPropertyBlock(MaterialPropertyBlock block) => whole.CopyFrom(block);
+        public void SetPropertyBlock(MaterialPropertyBlock block, int materialIndex)
+        {
+            if (!perMaterial.TryGetValue(materialIndex, out var stored)) perMaterial[materialIndex] = stored = new MaterialPropertyBlock();
+            stored.CopyFrom(block);
+        }
+        public void GetPropertyBlock(MaterialPropertyBlock block) => block.CopyFrom(whole);
+        public void GetPropertyBlock(MaterialPropertyBlock block, int materialIndex)
+        {
+            block.CopyFrom(perMaterial.TryGetValue(materialIndex, out var stored) ? stored : null);
+        }
+        public Bounds bounds => new Bounds(transform.position, transform.lossyScale);
+    }
+    public sealed class MeshRenderer : Renderer { }
+    public sealed class Mesh : Object { }
+    public sealed class MeshFilter : Component { public Mesh sharedMesh { get; set; } public Mesh mesh { get => sharedMesh; set => sharedMesh = value; } }
+
+    public sealed class LineRenderer : Renderer
+    {
+        Vector3[] points = new Vector3[0];
+        public int positionCount { get => points.Length; set => Array.Resize(ref points, Math.Max(0, value)); }
+        public void SetPosition(int index, Vector3 position) => points[index] = position;
+        public Vector3 GetPosition(int index) => points[index];
+        public void SetPositions(Vector3[] positions) { points = (Vector3[])positions.Clone(); }
+        public float startWidth { get; set; } = 1f;
+        public float endWidth { get; set; } = 1f;
+        public float widthMultiplier { get; set; } = 1f;
+        public Color startColor { get; set; } = Color.white;
+        public Color endColor { get; set; } = Color.white;
+        public bool useWorldSpace { get; set; } = true;
+        public bool loop { get; set; }
+    }
+
+    public enum LightType { Spot, Directional, Point, Area }
+    public enum LightShadows { None, Hard, Soft }
+    public sealed class Light : Behaviour
+    {
+        public LightType type { get; set; } = LightType.Point;
+        public Color color { get; set; } = Color.white;
+        public float intensity { get; set; } = 1f;
+        public float range { get; set; } = 10f;
+        public float spotAngle { get; set; } = 30f;
+        public LightShadows shadows { get; set; }
+    }
+
+    public static class RenderSettings
+    {
+        public static Color ambientLight { get; set; } = Color.gray;
+        public static Color fogColor { get; set; } = Color.gray;
+        public static bool fog { get; set; }
+        public static float fogDensity { get; set; } = .01f;
+    }
+
+    public enum ParticleSystemStopBehavior { StopEmittingAndClear, StopEmitting }
+    /// <summary>Keeps count of live particles: emission by rate while playing, Emit at any time, ageing with game time.</summary>
+    public sealed class ParticleSystem : Component
+    {
+        readonly List<float> lifetimes = new List<float>();
+        float emitDebt;
+        bool playing, paused;
+        internal float rate = 10f;
+        internal bool emissionEnabled = true;
+        public MainModule main => new MainModule(this);
+        public EmissionModule emission => new EmissionModule(this);
+        public bool isPlaying => playing && !paused;
+        public bool isPaused => paused;
+        public bool isStopped => !playing && lifetimes.Count == 0;
+        public bool isEmitting => playing && !paused && emissionEnabled;
+        public int particleCount => lifetimes.Count;
+        internal float startLifetime = 5f, startSize = 1f, startSpeed = 5f; internal Color startColor = Color.white;
+        internal int maxParticles = 1000; internal bool loop = true, playOnAwake = true;
+
+        public void Play(bool withChildren = true) { playing = true; paused = false; }
+        public void Pause(bool withChildren = true) { if (playing) paused = true; }
+        public void Stop(bool withChildren = true, ParticleSystemStopBehavior behavior = ParticleSystemStopBehavior.StopEmitting)
+        {
+            playing = paused = false; emitDebt = 0f;
+            if (behavior == ParticleSystemStopBehavior.StopEmittingAndClear) lifetimes.Clear();
+        }
+        public void Clear(bool withChildren = true) => lifetimes.Clear();
+        public void Emit(int count) { for (int i = 0; i < count; i++) Add(startLifetime); }
+        public void Emit(EmitParams parameters, int count) { for (int i = 0; i < count; i++) Add(parameters.lifetimeSet ? parameters.startLifetime : startLifetime); }
+        void Add(float lifetime) { if (lifetimes.Count < maxParticles) lifetimes.Add(lifetime); }
+
+        internal static void SimulateAll(float dt)
+        {
+            foreach (ParticleSystem system in Engine.Live<ParticleSystem>()) if (system.gameObject.activeInHierarchy) system.Simulate(dt);
+        }
+        void Simulate(float dt)
+        {
+            if (paused || dt <= 0f) return;
+            for (int i = lifetimes.Count - 1; i >= 0; i--) { lifetimes[i] -= dt; if (lifetimes[i] <= 0f) lifetimes.RemoveAt(i); }
+            if (!playing || !emissionEnabled) return;
+            emitDebt += rate * dt;
+            int count = (int)emitDebt; emitDebt -= count;
+            Emit(count);
+        }
+
+        public struct EmitParams
+        {
+            internal float lifetime; internal bool lifetimeSet;
+            public Vector3 position { get; set; }
+            public Vector3 velocity { get; set; }
+            public float startSize { get; set; }
+            public float startLifetime { get => lifetime; set { lifetime = value; lifetimeSet = true; } }
+            public Color startColor { get; set; }
+        }
+        public struct MinMaxCurve
+        {
+            public float constant;
+            public MinMaxCurve(float value) { constant = value; }
+            public static implicit operator MinMaxCurve(float value) => new MinMaxCurve(value);
+        }
+        public struct EmissionModule
+        {
+            readonly ParticleSystem system;
+            internal EmissionModule(ParticleSystem system) { this.system = system; }
+            public bool enabled { get => system.emissionEnabled; set => system.emissionEnabled = value; }
+            public MinMaxCurve rateOverTime { get => system.rate; set => system.rate = value.constant; }
+            public float rateOverTimeMultiplier { get => system.rate; set => system.rate = value; }
+        }
+        public struct MainModule
+        {
+            readonly ParticleSystem system;
+            internal MainModule(ParticleSystem system) { this.system = system; }
+            public MinMaxCurve startLifetime { get => system.startLifetime; set => system.startLifetime = value.constant; }
+            public MinMaxCurve startSize { get => system.startSize; set => system.startSize = value.constant; }
+            public MinMaxCurve startSpeed { get => system.startSpeed; set => system.startSpeed = value.constant; }
+            public MinMaxGradient startColor { get => system.startColor; set => system.startColor = value.color; }
+            public int maxParticles { get => system.maxParticles; set => system.maxParticles = value; }
+            public bool loop { get => system.loop; set => system.loop = value; }
+            public bool playOnAwake { get => system.playOnAwake; set => system.playOnAwake = value; }
+        }
+        public struct MinMaxGradient
+        {
+            public Color color;
+            public MinMaxGradient(Color value) { color = value; }
+            public static implicit operator MinMaxGradient(Color value) => new MinMaxGradient(value);
+        }
+    }
+
+    public class Texture : Object
+    {
+        public virtual int width { get; set; }
+        public virtual int height { get; set; }
+    }
+    public sealed class Texture2D : Texture
+    {
+        public Texture2D(int width, int height) { this.width = width; this.height = height; }
+        public static Texture2D whiteTexture { get; } = new Texture2D(4, 4) { name = "UnityWhite" };
+    }
+    public sealed class Sprite : Object
+    {
+        public Texture2D texture { get; private set; }
+        public Rect rect { get; private set; }
+        public Rect textureRect => rect;
+        public Vector2 pivot { get; private set; }
+        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => new Sprite { texture = texture, rect = rect, pivot = pivot };
+    }
+
+    /// <summary>No resources ship with the stand-in: every load finds nothing.</summary>
+    public static class Resources
+    {
+        public static T Load<T>(string path) where T : Object => null;
+        public static Object Load(string path) => null;
+    }
+}

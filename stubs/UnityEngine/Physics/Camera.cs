@@ -1,0 +1,68 @@
+// Stand-in for the Unity engine: Camera, its projection between the screen and the world (full-screen viewport). Nothing is drawn.
+using System;
+
+namespace UnityEngine
+{
+    public enum CameraClearFlags { Skybox = 1, Color = 2, SolidColor = 2, Depth = 3, Nothing = 4 }
+
+    public class Camera : Behaviour
+    {
+        public float fieldOfView { get; set; } = 60;
+        public bool orthographic { get; set; }
+        public float orthographicSize { get; set; } = 5;
+        public float nearClipPlane { get; set; } = .3f;
+        public float farClipPlane { get; set; } = 1000;
+        public Color backgroundColor { get; set; } = new Color(.192f, .302f, .475f, 0);
+        public CameraClearFlags clearFlags { get; set; } = CameraClearFlags.Skybox;
+        public float aspect => Screen.width / (float)Screen.height;
+        public int pixelWidth => Screen.width;
+        public int pixelHeight => Screen.height;
+
+        // The first enabled camera on an active object, preferring one tagged MainCamera.
+        public static Camera main
+        {
+            get
+            {
+                Camera first = null;
+                foreach (var c in Engine.Live<Camera>())
+                {
+                    if (!c || !c.isActiveAndEnabled) continue;
+                    if (c.tag == "MainCamera") return c;
+                    if (first == null) first = c;
+                }
+                return first;
+            }
+        }
+
+        // Half extents of the view at depth 1 (perspective) or of the orthographic box.
+        float HalfHeight => orthographic ? orthographicSize : (float)Math.Tan(fieldOfView * .5f * Mathf.Deg2Rad);
+        float NdcX(float x) => 2f * x / Math.Max(1, pixelWidth) - 1f;
+        float NdcY(float y) => 2f * y / Math.Max(1, pixelHeight) - 1f;
+
+        public Ray ScreenPointToRay(Vector3 pos)
+        {
+            Transform t = transform; Quaternion q = t.rotation;
+            float h = HalfHeight, w = h * aspect, x = NdcX(pos.x) * w, y = NdcY(pos.y) * h, n = nearClipPlane;
+            if (orthographic) return new Ray(t.position + q * new Vector3(x, y, n), q * new Vector3(0, 0, 1));
+            Vector3 local = new Vector3(x, y, 1);
+            return new Ray(t.position + q * (local * n), q * local);
+        }
+
+        public Vector3 WorldToScreenPoint(Vector3 position)
+        {
+            Transform t = transform;
+            Vector3 l = Quaternion.Inverse(t.rotation) * (position - t.position);
+            float h = HalfHeight, w = h * aspect, z = l.z;
+            float px = orthographic ? l.x / w : l.x / (w * (Math.Abs(z) < 1e-7f ? (z < 0 ? -1e-7f : 1e-7f) : z));
+            float py = orthographic ? l.y / h : l.y / (h * (Math.Abs(z) < 1e-7f ? (z < 0 ? -1e-7f : 1e-7f) : z));
+            return new Vector3((px + 1f) * .5f * pixelWidth, (py + 1f) * .5f * pixelHeight, z);
+        }
+
+        public Vector3 ScreenToWorldPoint(Vector3 position)
+        {
+            Transform t = transform;
+            float h = HalfHeight, w = h * aspect, z = position.z, scale = orthographic ? 1 : z;
+            return t.position + t.rotation * new Vector3(NdcX(position.x) * w * scale, NdcY(position.y) * h * scale, z);
+        }
+    }
+}

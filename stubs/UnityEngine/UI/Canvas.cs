@@ -1,0 +1,107 @@
+// Stand-in for the Unity engine: Canvas (whose per-frame update rebuilds the meshes of dirty graphics),
+// CanvasGroup, CanvasRenderer, RectTransformUtility, Font and the text enums. Nothing is drawn.
+using System;
+using UnityEngine.UI;
+
+namespace UnityEngine
+{
+    public enum RenderMode { ScreenSpaceOverlay, ScreenSpaceCamera, WorldSpace }
+    public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
+    public enum FontStyle { Normal, Bold, Italic, BoldAndItalic }
+    public enum HorizontalWrapMode { Wrap, Overflow }
+    public enum VerticalWrapMode { Truncate, Overflow }
+
+    public class Font : Object
+    {
+        public Font() { }
+        public Font(string name) { this.name = name; }
+    }
+
+    public sealed class Canvas : Behaviour
+    {
+        public RenderMode renderMode { get; set; }
+        public int sortingOrder { get; set; }
+        public float scaleFactor { get; set; } = 1f;
+        public bool pixelPerfect { get; set; }
+        public bool overrideSorting { get; set; }
+        public Camera worldCamera { get; set; }
+        public bool isRootCanvas => rootCanvas == this;
+        public Canvas rootCanvas
+        {
+            get
+            {
+                Canvas top = this;
+                for (Transform t = transform.parent; t != null; t = t.parent)
+                    foreach (Canvas c in t.GetComponents<Canvas>()) if (c.enabled) { top = c; break; }
+                return top;
+            }
+        }
+
+        // The core calls this every frame after LateUpdate: each active, enabled graphic whose mesh is
+        // dirty (or whose rect changed size) runs OnPopulateMesh and its mesh effects again.
+        public static void ForceUpdateCanvases()
+        {
+            foreach (Graphic graphic in Engine.Live<Graphic>())
+                if (graphic.isActiveAndEnabled)
+                    try { graphic.Rebuild(); } catch (Exception error) { Debug.LogException(error); }
+        }
+    }
+
+    public sealed class CanvasGroup : Behaviour
+    {
+        public float alpha { get; set; } = 1f;
+        public bool interactable { get; set; } = true;
+        public bool blocksRaycasts { get; set; } = true;
+        public bool ignoreParentGroups { get; set; }
+    }
+
+    public sealed class CanvasRenderer : Component
+    {
+        Color color = Color.white;
+        public bool cull { get; set; }
+        public void SetAlpha(float alpha) => color.a = alpha;
+        public float GetAlpha() => color.a;
+        public void SetColor(Color value) => color = value;
+        public Color GetColor() => color;
+        // This renderer's alpha times the alpha of the enabled CanvasGroups above it.
+        public float GetInheritedAlpha()
+        {
+            float alpha = color.a;
+            for (Transform t = transform; t != null; t = t.parent)
+            {
+                bool stop = false;
+                foreach (CanvasGroup group in t.GetComponents<CanvasGroup>())
+                    if (group.enabled) { alpha *= group.alpha; stop |= group.ignoreParentGroups; }
+                if (stop) break;
+            }
+            return alpha;
+        }
+    }
+
+    public static class RectTransformUtility
+    {
+        // Without a camera the canvas is a screen-space overlay, whose world space is screen pixels: the
+        // point is carried along +z onto the rect's plane.
+        public static bool ScreenPointToWorldPointInRectangle(RectTransform rect, Vector2 screenPoint, Camera cam, out Vector3 worldPoint)
+        {
+            worldPoint = Vector2.zero;
+            Ray ray = cam != null ? cam.ScreenPointToRay(screenPoint) : new Ray(new Vector3(screenPoint.x, screenPoint.y, -100f), Vector3.forward);
+            if (!new Plane(rect.rotation * Vector3.back, rect.position).Raycast(ray, out float distance)) return false;
+            worldPoint = ray.GetPoint(distance);
+            return true;
+        }
+
+        public static bool ScreenPointToLocalPointInRectangle(RectTransform rect, Vector2 screenPoint, Camera cam, out Vector2 localPoint)
+        {
+            localPoint = Vector2.zero;
+            if (!ScreenPointToWorldPointInRectangle(rect, screenPoint, cam, out Vector3 world)) return false;
+            localPoint = rect.InverseTransformPoint(world);
+            return true;
+        }
+
+        public static bool RectangleContainsScreenPoint(RectTransform rect, Vector2 screenPoint, Camera cam = null)
+            => ScreenPointToLocalPointInRectangle(rect, screenPoint, cam, out Vector2 local) && rect.rect.Contains(local);
+
+        public static Vector2 WorldToScreenPoint(Camera cam, Vector3 worldPoint) => cam != null ? (Vector2)cam.WorldToScreenPoint(worldPoint) : new Vector2(worldPoint.x, worldPoint.y);
+    }
+}

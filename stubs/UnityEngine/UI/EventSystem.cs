@@ -1,0 +1,313 @@
+// Stand-in for the Unity engine: the EventSystem with the work of Unity's input module (pointer press,
+// release, click, enter/exit and drag over the topmost UI graphic; submit and move from the keyboard to
+// the selected object), the handler interfaces, the event data and ExecuteEvents. Nothing is drawn.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine.InputSystem;
+using UnityEngine.UI;
+
+namespace UnityEngine.EventSystems
+{
+    public interface IEventSystemHandler { }
+    public interface IPointerDownHandler : IEventSystemHandler { void OnPointerDown(PointerEventData eventData); }
+    public interface IPointerUpHandler : IEventSystemHandler { void OnPointerUp(PointerEventData eventData); }
+    public interface IPointerClickHandler : IEventSystemHandler { void OnPointerClick(PointerEventData eventData); }
+    public interface IPointerEnterHandler : IEventSystemHandler { void OnPointerEnter(PointerEventData eventData); }
+    public interface IPointerExitHandler : IEventSystemHandler { void OnPointerExit(PointerEventData eventData); }
+    public interface IDragHandler : IEventSystemHandler { void OnDrag(PointerEventData eventData); }
+    public interface ISubmitHandler : IEventSystemHandler { void OnSubmit(BaseEventData eventData); }
+    public interface IMoveHandler : IEventSystemHandler { void OnMove(AxisEventData eventData); }
+    public interface ISelectHandler : IEventSystemHandler { void OnSelect(BaseEventData eventData); }
+    public interface IDeselectHandler : IEventSystemHandler { void OnDeselect(BaseEventData eventData); }
+
+    public enum MoveDirection { Left, Up, Right, Down, None }
+
+    public class BaseEventData
+    {
+        protected readonly EventSystem m_EventSystem;
+        public BaseEventData(EventSystem eventSystem) { m_EventSystem = eventSystem; }
+        public bool used { get; private set; }
+        public virtual void Use() => used = true;
+        public virtual void Reset() => used = false;
+        public GameObject selectedObject
+        {
+            get => m_EventSystem ? m_EventSystem.currentSelectedGameObject : null;
+            set { if (m_EventSystem) m_EventSystem.SetSelectedGameObject(value, this); }
+        }
+    }
+
+    public class PointerEventData : BaseEventData
+    {
+        public enum InputButton { Left, Right, Middle }
+        public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
+        public int pointerId { get; set; } = -1;
+        public InputButton button { get; set; }
+        public Vector2 position { get; set; }
+        public Vector2 delta { get; set; }
+        public Vector2 pressPosition { get; set; }
+        public GameObject pointerEnter { get; set; }
+        public GameObject pointerPress { get; set; }
+        public GameObject rawPointerPress { get; set; }
+        public GameObject pointerClick { get; set; }
+        public GameObject pointerDrag { get; set; }
+        public bool eligibleForClick { get; set; }
+        public int clickCount { get; set; }
+        public float clickTime { get; set; }
+        public bool dragging { get; set; }
+    }
+
+    public class AxisEventData : BaseEventData
+    {
+        public AxisEventData(EventSystem eventSystem) : base(eventSystem) { }
+        public MoveDirection moveDir { get; set; } = MoveDirection.None;
+        public Vector2 moveVector { get; set; }
+    }
+
+    public static class ExecuteEvents
+    {
+        public delegate void EventFunction<T1>(T1 handler, BaseEventData eventData);
+        public static EventFunction<IPointerDownHandler> pointerDownHandler { get; } = (h, d) => h.OnPointerDown((PointerEventData)d);
+        public static EventFunction<IPointerUpHandler> pointerUpHandler { get; } = (h, d) => h.OnPointerUp((PointerEventData)d);
+        public static EventFunction<IPointerClickHandler> pointerClickHandler { get; } = (h, d) => h.OnPointerClick((PointerEventData)d);
+        public static EventFunction<IPointerEnterHandler> pointerEnterHandler { get; } = (h, d) => h.OnPointerEnter((PointerEventData)d);
+        public static EventFunction<IPointerExitHandler> pointerExitHandler { get; } = (h, d) => h.OnPointerExit((PointerEventData)d);
+        public static EventFunction<IDragHandler> dragHandler { get; } = (h, d) => h.OnDrag((PointerEventData)d);
+        public static EventFunction<ISubmitHandler> submitHandler { get; } = (h, d) => h.OnSubmit(d);
+        public static EventFunction<IMoveHandler> moveHandler { get; } = (h, d) => h.OnMove((AxisEventData)d);
+        public static EventFunction<ISelectHandler> selectHandler { get; } = (h, d) => h.OnSelect(d);
+        public static EventFunction<IDeselectHandler> deselectHandler { get; } = (h, d) => h.OnDeselect(d);
+
+        // The components of an active object that implement T; a Behaviour only while active and enabled.
+        static List<T> Handlers<T>(GameObject target) where T : IEventSystemHandler
+        {
+            var found = new List<T>();
+            if (target == null || !target.activeInHierarchy) return found;
+            foreach (Component c in target.GetComponents<Component>())
+                if (c is T handler && (!(c is Behaviour b) || b.isActiveAndEnabled)) found.Add(handler);
+            return found;
+        }
+
+        public static bool Execute<T>(GameObject target, BaseEventData eventData, EventFunction<T> functor) where T : IEventSystemHandler
+        {
+            List<T> handlers = Handlers<T>(target);
+            foreach (T handler in handlers)
+                try { functor(handler, eventData); } catch (Exception error) { Debug.LogException(error); }
+            return handlers.Count > 0;
+        }
+
+        public static GameObject ExecuteHierarchy<T>(GameObject root, BaseEventData eventData, EventFunction<T> functor) where T : IEventSystemHandler
+        {
+            for (Transform t = root != null ? root.transform : null; t != null; t = t.parent)
+                if (Execute(t.gameObject, eventData, functor)) return t.gameObject;
+            return null;
+        }
+
+        public static bool CanHandleEvent<T>(GameObject target) where T : IEventSystemHandler => Handlers<T>(target).Count > 0;
+
+        public static GameObject GetEventHandler<T>(GameObject root) where T : IEventSystemHandler
+        {
+            for (Transform t = root != null ? root.transform : null; t != null; t = t.parent)
+                if (CanHandleEvent<T>(t.gameObject)) return t.gameObject;
+            return null;
+        }
+    }
+
+    public abstract class UIBehaviour : MonoBehaviour
+    {
+        protected virtual void Awake() { }
+        protected virtual void OnEnable() { }
+        protected virtual void Start() { }
+        protected virtual void OnDisable() { }
+        protected virtual void OnDestroy() { }
+        public virtual bool IsActive() => isActiveAndEnabled;
+        public bool IsDestroyed() => !this;
+    }
+
+    public class EventSystem : UIBehaviour
+    {
+        static EventSystem s_Current;
+        public static EventSystem current { get => s_Current ? s_Current : null; set => s_Current = value; }
+
+        GameObject selected;
+        PointerEventData pointer;
+        GameObject upTarget;
+        public bool sendNavigationEvents { get; set; } = true;
+        public bool alreadySelecting { get; private set; }
+        public GameObject currentSelectedGameObject => selected;
+
+        protected override void OnEnable() { base.OnEnable(); if (current == null) current = this; }
+        protected override void OnDisable() { if (s_Current == this) s_Current = null; pointer = null; upTarget = null; base.OnDisable(); }
+
+        public void SetSelectedGameObject(GameObject selection) => SetSelectedGameObject(selection, new BaseEventData(this));
+        public void SetSelectedGameObject(GameObject selection, BaseEventData pointer)
+        {
+            if (alreadySelecting) { Debug.LogError("Attempting to select " + selection + " while already selecting an object."); return; }
+            alreadySelecting = true;
+            try
+            {
+                if (selection == selected) return;
+                ExecuteEvents.Execute(selected, pointer, ExecuteEvents.deselectHandler);
+                selected = selection;
+                ExecuteEvents.Execute(selected, pointer, ExecuteEvents.selectHandler);
+            }
+            finally { alreadySelecting = false; }
+        }
+
+        public bool IsPointerOverGameObject() => Mouse.current != null && Raycast(Mouse.current.position.ReadValue()) != null;
+
+        // The topmost raycast target under a screen point: root canvases by sortingOrder, each drawn
+        // depth first, so the last hit is on top. As Unity's input module, the UI is raycast once per
+        // frame for a pointer position: later asks in the same frame at the same point get that answer.
+        static int castFrame = -1; static Vector2 castPoint; static Graphic castHit;
+        internal static void ForgetRaycast() { castFrame = -1; castHit = null; }
+        internal static Graphic Raycast(Vector2 screenPoint)
+        {
+            if (castFrame == Time.frameCount && castPoint.x == screenPoint.x && castPoint.y == screenPoint.y && (castHit == null || castHit.isActiveAndEnabled)) return castHit;
+            castFrame = Time.frameCount; castPoint = screenPoint;
+            return castHit = Cast(screenPoint);
+        }
+        static Graphic Cast(Vector2 screenPoint)
+        {
+            Graphic top = null;
+            foreach (Canvas canvas in Engine.Live<Canvas>().Where(c => c.isActiveAndEnabled && c.isRootCanvas).OrderBy(c => c.sortingOrder))
+            {
+                Camera cam = canvas.renderMode == RenderMode.ScreenSpaceOverlay ? null : canvas.worldCamera;
+                Ray ray = cam != null ? cam.ScreenPointToRay(screenPoint) : new Ray(new Vector3(screenPoint.x, screenPoint.y, -100f), Vector3.forward);
+                Transform t = canvas.transform;
+                Walk(t, t.TransformPoint(Vector3.zero), t.TransformVector(Vector3.right), t.TransformVector(Vector3.up), t.TransformVector(Vector3.forward),
+                    ray, screenPoint, cam, ref top);
+            }
+            return top;
+        }
+
+        // Depth first with each node's local-to-world map (origin and axes) carried down from its parent,
+        // as Transform.TransformPoint composes it.
+        static void Walk(Transform node, Vector3 o, Vector3 ax, Vector3 ay, Vector3 az, Ray ray, Vector2 point, Camera cam, ref Graphic top)
+        {
+            Graphic[] graphics = node.GetComponents<Graphic>();
+            if (graphics.Length > 0 && node is RectTransform rect && Hit(o, ax, ay, ray, out Vector2 local) && rect.rect.Contains(local))
+                foreach (Graphic graphic in graphics) if (Passes(graphic, point, cam)) top = graphic;
+            for (int i = 0; i < node.childCount; i++)
+            {
+                Transform c = node.GetChild(i);
+                if (!c.gameObject.activeSelf) continue;
+                Vector3 p = c.localPosition, s = c.localScale; Quaternion q = c.localRotation;
+                Vector3 Map(Vector3 v) => ax * v.x + ay * v.y + az * v.z;
+                Walk(c, o + Map(p), Map(q * new Vector3(s.x, 0f, 0f)), Map(q * new Vector3(0f, s.y, 0f)), Map(q * new Vector3(0f, 0f, s.z)), ray, point, cam, ref top);
+            }
+        }
+
+        // Where the ray meets the node's z = 0 plane, in the node's local x, y (ahead of the ray only).
+        static bool Hit(Vector3 o, Vector3 ax, Vector3 ay, Ray ray, out Vector2 local)
+        {
+            local = default;
+            Vector3 back = -ray.direction, b = ray.origin - o, c12 = Vector3.Cross(ay, back);
+            float det = Vector3.Dot(ax, c12);
+            if (Mathf.Abs(det) < 1e-12f) return false;
+            float distance = Vector3.Dot(ax, Vector3.Cross(ay, b)) / det;
+            local = new Vector2(Vector3.Dot(b, c12) / det, Vector3.Dot(ax, Vector3.Cross(b, back)) / det);
+            return distance > 0f;
+        }
+
+        // Alpha does not matter, as in Unity; enabled CanvasGroups up to one that ignores its parents must
+        // block raycasts, and an enabled Mask or RectMask2D above must contain the point.
+        static bool Passes(Graphic graphic, Vector2 point, Camera cam)
+        {
+            if (!graphic.enabled || !graphic.raycastTarget || graphic.canvasRenderer.cull) return false;
+            bool groups = true;
+            for (Transform t = graphic.transform; t != null; t = t.parent)
+                foreach (Component c in t.GetComponents<Component>())
+                {
+                    if (c is CanvasGroup group && groups && group.enabled)
+                    {
+                        if (!group.blocksRaycasts) return false;
+                        groups = !group.ignoreParentGroups;
+                    }
+                    else if ((c is Mask || c is RectMask2D) && ((Behaviour)c).enabled
+                        && !RectTransformUtility.RectangleContainsScreenPoint((RectTransform)t, point, cam)) return false;
+                }
+            return true;
+        }
+
+        protected virtual void Update()
+        {
+            if (current != this) return;
+            Keyboard keys = Keyboard.current;
+            if (sendNavigationEvents && keys != null && selected != null)
+            {
+                var axis = new AxisEventData(this);
+                if (keys.leftArrowKey.wasPressedThisFrame) { axis.moveDir = MoveDirection.Left; axis.moveVector = Vector2.left; }
+                else if (keys.rightArrowKey.wasPressedThisFrame) { axis.moveDir = MoveDirection.Right; axis.moveVector = Vector2.right; }
+                else if (keys.upArrowKey.wasPressedThisFrame) { axis.moveDir = MoveDirection.Up; axis.moveVector = Vector2.up; }
+                else if (keys.downArrowKey.wasPressedThisFrame) { axis.moveDir = MoveDirection.Down; axis.moveVector = Vector2.down; }
+                if (axis.moveDir != MoveDirection.None) ExecuteEvents.Execute(selected, axis, ExecuteEvents.moveHandler);
+                if (!axis.used && keys.enterKey.wasPressedThisFrame && selected != null)
+                    ExecuteEvents.Execute(selected, new BaseEventData(this), ExecuteEvents.submitHandler);
+            }
+            ProcessPointer();
+        }
+
+        void ProcessPointer()
+        {
+            Mouse mouse = Mouse.current;
+            if (mouse == null) return;
+            Vector2 position = mouse.position.ReadValue();
+            PointerEventData e = pointer ??= new PointerEventData(this) { position = position };
+            e.Reset();
+            e.button = PointerEventData.InputButton.Left;
+            e.delta = position - e.position; e.position = position;
+            Graphic hit = Raycast(position);
+            GameObject over = hit ? hit.gameObject : null;
+            if (mouse.leftButton.wasPressedThisFrame) Press(e, over);
+            if (mouse.leftButton.wasReleasedThisFrame) Release(e, over);
+            Hover(e, over);
+            if (mouse.leftButton.isPressed && !mouse.leftButton.wasPressedThisFrame && e.pointerDrag != null && e.delta.sqrMagnitude > 0f)
+            {
+                e.dragging = true;
+                ExecuteEvents.Execute(e.pointerDrag, e, ExecuteEvents.dragHandler);
+            }
+        }
+
+        void Press(PointerEventData e, GameObject over)
+        {
+            e.eligibleForClick = true; e.delta = Vector2.zero; e.dragging = false; e.pressPosition = e.position; e.rawPointerPress = over;
+            // A press away from the selected object's hierarchy drops the selection; a Selectable pressed
+            // selects itself in its OnPointerDown.
+            if (ExecuteEvents.GetEventHandler<ISelectHandler>(over) != selected) SetSelectedGameObject(null, e);
+            GameObject click = ExecuteEvents.GetEventHandler<IPointerClickHandler>(over);
+            float now = Time.unscaledTime;
+            e.clickCount = click != null && click == e.pointerClick && now - e.clickTime < .3f ? e.clickCount + 1 : 1;
+            e.clickTime = now;
+            GameObject down = ExecuteEvents.ExecuteHierarchy(over, e, ExecuteEvents.pointerDownHandler);
+            e.pointerPress = down != null ? down : click;
+            e.pointerClick = click;
+            e.pointerDrag = ExecuteEvents.GetEventHandler<IDragHandler>(over);
+            upTarget = ExecuteEvents.GetEventHandler<IPointerUpHandler>(over);
+        }
+
+        void Release(PointerEventData e, GameObject over)
+        {
+            ExecuteEvents.Execute(upTarget, e, ExecuteEvents.pointerUpHandler);
+            GameObject click = ExecuteEvents.GetEventHandler<IPointerClickHandler>(over);
+            if (e.pointerClick != null && e.pointerClick == click && e.eligibleForClick)
+                ExecuteEvents.Execute(e.pointerClick, e, ExecuteEvents.pointerClickHandler);
+            e.eligibleForClick = false; e.pointerPress = e.rawPointerPress = e.pointerDrag = null; e.dragging = false; upTarget = null;
+        }
+
+        // Exit goes to the old hovered object and its parents up to the common ancestor, enter to the new.
+        void Hover(PointerEventData e, GameObject over)
+        {
+            if (e.pointerEnter == over) return;
+            Transform common = null;
+            if (e.pointerEnter != null && over != null)
+                for (Transform t = e.pointerEnter.transform; t != null && common == null; t = t.parent)
+                    if (over.transform.IsChildOf(t)) common = t;
+            for (Transform t = e.pointerEnter != null ? e.pointerEnter.transform : null; t != null && t != common; t = t.parent)
+                ExecuteEvents.Execute(t.gameObject, e, ExecuteEvents.pointerExitHandler);
+            e.pointerEnter = over;
+            for (Transform t = over != null ? over.transform : null; t != null && t != common; t = t.parent)
+                ExecuteEvents.Execute(t.gameObject, e, ExecuteEvents.pointerEnterHandler);
+        }
+    }
+}
