@@ -81,7 +81,7 @@ namespace ElraNix.Core
         {
             CampPanelGraphic panel=button.GetComponent<CampPanelGraphic>();Color color=selected?new Color(.88f,.65f,.36f,.85f):new Color(.45f,.47f,.4f,.45f);
             if(panel.borderTint!=color){panel.borderTint=color;panel.SetVerticesDirty();}
-            button.GetComponentInChildren<Text>().color=selected?new Color(.95f,.93f,.86f):new Color(.7f,.73f,.65f);
+            button.GetComponentInChildren<Text>(true).color=selected?new Color(.95f,.93f,.86f):new Color(.7f,.73f,.65f);
         }
 
         public void RefreshPresentation()

@@ -2,6 +2,7 @@
 // methods as Unity does and runs frames at 60 per second of game time. Between frames it reads one
 // command a line from standard input and prints what the screen would show; nothing is drawn.
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Reflection;
@@ -10,17 +11,16 @@ using UnityEngine;
 using UnityEngine.InputSystem;
 using UnityEngine.UI;
 
-static class Program
+public static class Program
 {
+    static bool listening;
     const float Fps = 60f;
     const string Usage = "commands: wait S | mouse X Y [S] | point NAME [S] | down | up | click NAME | key escape|enter|left|right|up|down | screen | quit";
 
     static int Main()
     {
         Console.OutputEncoding = System.Text.Encoding.UTF8;
-        AudioDevice.Started += source => Console.WriteLine("♪ " + source.clip.name);
-        Engine.Boot(Assembly.Load("Assembly-CSharp"));
-        Engine.Run(.25f, Fps);
+        Start();
         string line;
         while (!Engine.QuitRequested && (line = Console.ReadLine()) != null)
         {
@@ -35,9 +35,19 @@ static class Program
         return 0;
     }
 
+    /// <summary>Starts the game as Unity's player does: its start methods, then the first frames.</summary>
+    public static void Start()
+    {
+        if (!listening) AudioDevice.Started += source => Console.WriteLine("♪ " + source.clip.name);
+        listening = true;
+        Engine.Boot(Assembly.Load("Assembly-CSharp"));
+        Engine.Run(.25f, Fps);
+    }
+
     static float Number(string text) => float.Parse(text, CultureInfo.InvariantCulture);
 
-    static bool Command(string line)
+    /// <summary>Runs one typed command; false when it is not one.</summary>
+    public static bool Command(string line)
     {
         string[] words = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
         string rest = line.Substring(words[0].Length).Trim();
@@ -48,9 +58,11 @@ static class Program
                 Glide(new Vector2(Number(words[1]), Number(words[2])), words.Length == 4 ? Number(words[3]) : 0f); return true;
             case "point" when words.Length >= 2:
             {
+                // The whole rest is tried as a name first, since names end in numbers ("Paper 1").
                 float seconds = 0f;
-                if (words.Length > 2 && float.TryParse(words[^1], NumberStyles.Float, CultureInfo.InvariantCulture, out float s)) { seconds = s; rest = rest.Substring(0, rest.Length - words[^1].Length).Trim(); }
                 Vector2? target = ScreenPointOf(rest);
+                if (target == null && words.Length > 2 && float.TryParse(words[^1], NumberStyles.Float, CultureInfo.InvariantCulture, out float s))
+                { seconds = s; rest = rest.Substring(0, rest.Length - words[^1].Length).Trim(); target = ScreenPointOf(rest); }
                 if (target == null) { Console.WriteLine("nothing active is named " + rest); return true; }
                 Glide(target.Value, seconds); return true;
             }
@@ -73,7 +85,7 @@ static class Program
                 Keyboard.current[key.Value].Release(); Engine.Frame(1f / Fps);
                 return true;
             }
-            case "screen" when words.Length == 1: Screenshot(); return true;
+            case "screen" when words.Length == 1: foreach (string shown in Screen()) Console.WriteLine(shown); return true;
         }
         return false;
     }
@@ -116,14 +128,13 @@ static class Program
     static string Plain(string text) => Regex.Replace(text ?? "", "<[^>]+>", "").Replace("\n", " / ").Trim();
 
     /// <summary>Every visible Text of the canvas in hierarchy order: active, enabled and not at zero alpha.</summary>
-    static void Screenshot()
+    public static IEnumerable<string> Screen()
     {
         foreach (Canvas canvas in UnityEngine.Object.FindObjectsByType<Canvas>(FindObjectsSortMode.None).Where(c => c.rootCanvas == c))
             foreach (Text text in canvas.GetComponentsInChildren<Text>())
             {
-                if (!text.enabled || text.canvasRenderer.GetAlpha() < .01f || Plain(text.text).Length == 0) continue;
-                if (text.GetComponentsInParent<CanvasGroup>().Any(g => g.alpha < .01f)) continue;
-                Console.WriteLine(text.name + ": " + Plain(text.text));
+                if (!text.enabled || text.canvasRenderer.GetInheritedAlpha() < .01f || Plain(text.text).Length == 0) continue;
+                yield return text.name + ": " + Plain(text.text);
             }
     }
 }
