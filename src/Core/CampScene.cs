@@ -166,7 +166,7 @@ namespace ElraNix.Core
             var ending = gameGo.AddComponent<CampEnding>(); var tutorial = gameGo.AddComponent<CampTutorial>();
             var audioGo = Node("Camp audio", r, Vector3.zero); var sounds = audioGo.transform; var campAudio = audioGo.AddComponent<CampAudio>();
             var music = Node("Music", r, Vector3.zero).AddComponent<BackgroundMusic>();
-            music.Configure(new[] { Silence("Night theme 1", 4), Silence("Night theme 2", 4), Silence("Night theme 3", 4) }, .6f);
+            music.Configure(new[] { Silence("Night theme 1", 30), Silence("Night theme 2", 30), Silence("Night theme 3", 30) }, .6f);
             var marker = Node("Tutorial marker", r, Vector3.zero).AddComponent<LineRenderer>();
             marker.positionCount = 49; marker.useWorldSpace = true; marker.loop = false; marker.startWidth = marker.endWidth = .06f; marker.material = Mat(Amber);
             marker.gameObject.SetActive(false);
