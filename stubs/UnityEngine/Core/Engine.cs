@@ -94,7 +94,7 @@ namespace UnityEngine
             foreach (Transform root in Roots.ToArray()) if (root) DestroyGameObject(root.gameObject);
             foreach (GameObject go in gameObjects.ToArray()) if (go) DestroyGameObject(go);
             gameObjects.Clear(); components.Clear(); behaviours.Clear(); pendingDestroy.Clear(); Roots.Clear(); orderDirty = true;
-            Time.Reset(); InputSystem.InputSystem.ResetDevices(); AudioListener.pause = false; PlayerPrefs.Reload();
+            Time.Reset(); Screen.fullScreen = true; InputSystem.InputSystem.ResetDevices(); AudioListener.pause = false; PlayerPrefs.Reload();
             QuitRequested = quitSent = false;
         }
 
