@@ -8,7 +8,7 @@ using System.Linq;
 
 namespace UnityEngine
 {
-    public enum AudioDataLoadState { Unloaded, Loading, Loaded, Failed }
+    public enum AudioDataLoadState { Loading, Loaded }
 
     public sealed class AudioClip : Object
     {
@@ -25,11 +25,6 @@ namespace UnityEngine
             Array.Copy(values, 0, data, offsetSamples * channels, Math.Min(values.Length, data.Length - offsetSamples * channels));
             return true;
         }
-        public bool GetData(float[] values, int offsetSamples)
-        {
-            Array.Copy(data, offsetSamples * channels, values, 0, Math.Min(values.Length, data.Length - offsetSamples * channels));
-            return true;
-        }
     }
 
     /// <summary>The stand-in's audio device: every clip that a source starts is announced here.</summary>
@@ -42,7 +37,6 @@ namespace UnityEngine
     public sealed class AudioListener : Behaviour
     {
         public static bool pause { get; set; }
-        public static float volume { get; set; } = 1f;
     }
 
     /// <summary>Plays for the clip's length at its pitch, unless it loops; listener pause holds the playhead.</summary>
@@ -57,7 +51,6 @@ namespace UnityEngine
         public float pitch { get; set; } = 1f;
         public float spatialBlend { get; set; }
         public int priority { get; set; } = 128;
-        public bool mute { get; set; }
         public bool ignoreListenerPause { get; set; }
         public float time { get; set; }
         public bool isPlaying => playing && !paused;
@@ -68,10 +61,7 @@ namespace UnityEngine
             playing = true; paused = false; time = 0f;
             AudioDevice.Announce(this);
         }
-        public void PlayOneShot(AudioClip shot, float volumeScale = 1f) { if (shot) { var previous = clip; clip = shot; AudioDevice.Announce(this); clip = previous; } }
         public void Stop() { playing = paused = false; time = 0f; }
-        public void Pause() { if (playing) paused = true; }
-        public void UnPause() => paused = false;
         internal override void EngineDisable() => Stop();
 
         internal static void AdvanceAll(float dt)
@@ -123,12 +113,8 @@ namespace UnityEngine
 
         public static int GetInt(string key, int defaultValue = 0) => Values.TryGetValue(key, out var v) && int.TryParse(v, NumberStyles.Integer, CultureInfo.InvariantCulture, out int i) ? i : defaultValue;
         public static float GetFloat(string key, float defaultValue = 0f) => Values.TryGetValue(key, out var v) && float.TryParse(v, NumberStyles.Float, CultureInfo.InvariantCulture, out float f) ? f : defaultValue;
-        public static string GetString(string key, string defaultValue = "") => Values.TryGetValue(key, out var v) ? v : defaultValue;
         public static void SetInt(string key, int value) => Values[key] = value.ToString(CultureInfo.InvariantCulture);
         public static void SetFloat(string key, float value) => Values[key] = value.ToString("R", CultureInfo.InvariantCulture);
-        public static void SetString(string key, string value) => Values[key] = value ?? "";
-        public static bool HasKey(string key) => Values.ContainsKey(key);
-        public static void DeleteKey(string key) => Values.Remove(key);
         public static void DeleteAll() => Values.Clear();
         public static void Save()
         {

@@ -36,17 +36,11 @@ namespace UnityEngine
             foreach (var p in source.floats) floats[p.Key] = p.Value;
             keywords.UnionWith(source.keywords);
         }
-        public Color color { get => GetColor("_BaseColor"); set { SetColor("_BaseColor", value); SetColor("_Color", value); } }
-        public bool HasProperty(string property) => colors.ContainsKey(property) || floats.ContainsKey(property);
-        public bool HasProperty(int id) => HasProperty(Shader.NameOf(id));
         public Color GetColor(string property) => colors.TryGetValue(property, out var c) ? c : Color.clear;
         public Color GetColor(int id) => GetColor(Shader.NameOf(id));
         public void SetColor(string property, Color value) => colors[property] = value;
         public void SetColor(int id, Color value) => SetColor(Shader.NameOf(id), value);
-        public float GetFloat(string property) => floats.TryGetValue(property, out var f) ? f : 0f;
-        public void SetFloat(string property, float value) => floats[property] = value;
         public void EnableKeyword(string keyword) => keywords.Add(keyword);
-        public void DisableKeyword(string keyword) => keywords.Remove(keyword);
         public bool IsKeywordEnabled(string keyword) => keywords.Contains(keyword);
     }
 
@@ -54,13 +48,8 @@ namespace UnityEngine
     {
         internal readonly Dictionary<string, Color> colors = new Dictionary<string, Color>();
         internal readonly Dictionary<string, float> floats = new Dictionary<string, float>();
-        public bool isEmpty => colors.Count == 0 && floats.Count == 0;
         public void Clear() { colors.Clear(); floats.Clear(); }
         public void SetColor(string property, Color value) => colors[property] = value;
-        public void SetColor(int id, Color value) => SetColor(Shader.NameOf(id), value);
-        public Color GetColor(string property) => colors.TryGetValue(property, out var c) ? c : Color.clear;
-        public void SetFloat(string property, float value) => floats[property] = value;
-        public float GetFloat(string property) => floats.TryGetValue(property, out var f) ? f : 0f;
         internal void CopyFrom(MaterialPropertyBlock other)
         {
             Clear();
@@ -77,7 +66,6 @@ namespace UnityEngine
         readonly MaterialPropertyBlock whole = new MaterialPropertyBlock();
         readonly Dictionary<int, MaterialPropertyBlock> perMaterial = new Dictionary<int, MaterialPropertyBlock>();
         public bool enabled { get; set; } = true;
-        public bool isVisible => enabled && gameObject.activeInHierarchy;
         public Material sharedMaterial { get => shared.Length > 0 ? shared[0] : null; set { shared = value ? new[] { value } : new Material[0]; instanced = false; } }
         public Material[] sharedMaterials { get => (Material[])shared.Clone(); set { shared = (Material[])value.Clone(); instanced = false; } }
         /// <summary>The first use gives this renderer its own copies of its materials.</summary>
@@ -86,65 +74,46 @@ namespace UnityEngine
             get { Instance(); return sharedMaterial; }
             set { sharedMaterial = value; instanced = true; }
         }
-        public Material[] materials { get { Instance(); return sharedMaterials; } set { sharedMaterials = value; instanced = true; } }
         void Instance()
         {
             if (instanced) return;
             instanced = true;
             shared = shared.Select(m => m ? new Material(m) { name = m.name + " (Instance)" } : m).ToArray();
         }
-        public bool HasPropertyBlock() => !whole.isEmpty || perMaterial.Values.Any(b => !b.isEmpty);
         public void SetPropertyBlock(MaterialPropertyBlock block) => whole.CopyFrom(block);
         public void SetPropertyBlock(MaterialPropertyBlock block, int materialIndex)
         {
             if (!perMaterial.TryGetValue(materialIndex, out var stored)) perMaterial[materialIndex] = stored = new MaterialPropertyBlock();
             stored.CopyFrom(block);
         }
-        public void GetPropertyBlock(MaterialPropertyBlock block) => block.CopyFrom(whole);
-        public void GetPropertyBlock(MaterialPropertyBlock block, int materialIndex)
-        {
-            block.CopyFrom(perMaterial.TryGetValue(materialIndex, out var stored) ? stored : null);
-        }
-        public Bounds bounds => new Bounds(transform.position, transform.lossyScale);
     }
     public sealed class MeshRenderer : Renderer { }
-    public sealed class Mesh : Object { }
-    public sealed class MeshFilter : Component { public Mesh sharedMesh { get; set; } public Mesh mesh { get => sharedMesh; set => sharedMesh = value; } }
+    public sealed class MeshFilter : Component { }
 
     public sealed class LineRenderer : Renderer
     {
         Vector3[] points = new Vector3[0];
         public int positionCount { get => points.Length; set => Array.Resize(ref points, Math.Max(0, value)); }
         public void SetPosition(int index, Vector3 position) => points[index] = position;
-        public Vector3 GetPosition(int index) => points[index];
-        public void SetPositions(Vector3[] positions) { points = (Vector3[])positions.Clone(); }
         public float startWidth { get; set; } = 1f;
         public float endWidth { get; set; } = 1f;
-        public float widthMultiplier { get; set; } = 1f;
-        public Color startColor { get; set; } = Color.white;
-        public Color endColor { get; set; } = Color.white;
         public bool useWorldSpace { get; set; } = true;
         public bool loop { get; set; }
     }
 
-    public enum LightType { Spot, Directional, Point, Area }
-    public enum LightShadows { None, Hard, Soft }
+    public enum LightType { Directional, Point }
     public sealed class Light : Behaviour
     {
         public LightType type { get; set; } = LightType.Point;
         public Color color { get; set; } = Color.white;
         public float intensity { get; set; } = 1f;
         public float range { get; set; } = 10f;
-        public float spotAngle { get; set; } = 30f;
-        public LightShadows shadows { get; set; }
     }
 
     public static class RenderSettings
     {
         public static Color ambientLight { get; set; } = Color.gray;
         public static Color fogColor { get; set; } = Color.gray;
-        public static bool fog { get; set; }
-        public static float fogDensity { get; set; } = .01f;
     }
 
     public enum ParticleSystemStopBehavior { StopEmittingAndClear, StopEmitting }
@@ -156,15 +125,10 @@ namespace UnityEngine
         bool playing, paused;
         internal float rate = 10f;
         internal bool emissionEnabled = true;
-        public MainModule main => new MainModule(this);
         public EmissionModule emission => new EmissionModule(this);
         public bool isPlaying => playing && !paused;
-        public bool isPaused => paused;
-        public bool isStopped => !playing && lifetimes.Count == 0;
-        public bool isEmitting => playing && !paused && emissionEnabled;
-        public int particleCount => lifetimes.Count;
-        internal float startLifetime = 5f, startSize = 1f, startSpeed = 5f; internal Color startColor = Color.white;
-        internal int maxParticles = 1000; internal bool loop = true, playOnAwake = true;
+        internal float startLifetime = 5f;
+        internal int maxParticles = 1000;
 
         public void Play(bool withChildren = true) { playing = true; paused = false; }
         public void Pause(bool withChildren = true) { if (playing) paused = true; }
@@ -211,27 +175,7 @@ namespace UnityEngine
         {
             readonly ParticleSystem system;
             internal EmissionModule(ParticleSystem system) { this.system = system; }
-            public bool enabled { get => system.emissionEnabled; set => system.emissionEnabled = value; }
             public MinMaxCurve rateOverTime { get => system.rate; set => system.rate = value.constant; }
-            public float rateOverTimeMultiplier { get => system.rate; set => system.rate = value; }
-        }
-        public struct MainModule
-        {
-            readonly ParticleSystem system;
-            internal MainModule(ParticleSystem system) { this.system = system; }
-            public MinMaxCurve startLifetime { get => system.startLifetime; set => system.startLifetime = value.constant; }
-            public MinMaxCurve startSize { get => system.startSize; set => system.startSize = value.constant; }
-            public MinMaxCurve startSpeed { get => system.startSpeed; set => system.startSpeed = value.constant; }
-            public MinMaxGradient startColor { get => system.startColor; set => system.startColor = value.color; }
-            public int maxParticles { get => system.maxParticles; set => system.maxParticles = value; }
-            public bool loop { get => system.loop; set => system.loop = value; }
-            public bool playOnAwake { get => system.playOnAwake; set => system.playOnAwake = value; }
-        }
-        public struct MinMaxGradient
-        {
-            public Color color;
-            public MinMaxGradient(Color value) { color = value; }
-            public static implicit operator MinMaxGradient(Color value) => new MinMaxGradient(value);
         }
     }
 
@@ -250,14 +194,11 @@ namespace UnityEngine
         public Texture2D texture { get; private set; }
         public Rect rect { get; private set; }
         public Rect textureRect => rect;
-        public Vector2 pivot { get; private set; }
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => new Sprite { texture = texture, rect = rect, pivot = pivot };
     }
 
     /// <summary>No resources ship with the stand-in: every load finds nothing.</summary>
     public static class Resources
     {
         public static T Load<T>(string path) where T : Object => null;
-        public static Object Load(string path) => null;
     }
 }

@@ -1,11 +1,10 @@
 // Stand-in for the Unity engine: Transform and RectTransform, local and world poses through the
 // parent chain, and the rect layout of the UI. Nothing is drawn.
-using System.Collections;
 using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public class Transform : Component, IEnumerable
+    public class Transform : Component
     {
         internal readonly List<Transform> children = new List<Transform>();
         Transform parentTransform;
@@ -14,15 +13,12 @@ namespace UnityEngine
         Vector3 storedScale = Vector3.one;
 
         public Transform parent { get => parentTransform; set => SetParent(value, true); }
-        public Transform root { get { Transform t = this; while (t.parentTransform != null) t = t.parentTransform; return t; } }
         public int childCount => children.Count;
         public Transform GetChild(int index) => children[index];
-        public IEnumerator GetEnumerator() => children.ToArray().GetEnumerator();
 
         public virtual Vector3 localPosition { get => storedPosition; set => storedPosition = value; }
         public Quaternion localRotation { get => storedRotation; set => storedRotation = value.normalized; }
         public Vector3 localScale { get => storedScale; set => storedScale = value; }
-        public Vector3 localEulerAngles { get => localRotation.eulerAngles; set => localRotation = Quaternion.Euler(value); }
 
         /// <summary>A screen-space canvas at the root of the UI is placed over the screen in pixels.</summary>
         internal virtual bool IsScreenRoot => false;
@@ -38,11 +34,8 @@ namespace UnityEngine
             get => IsScreenRoot ? Quaternion.identity : parentTransform == null ? localRotation : parentTransform.rotation * localRotation;
             set { if (!IsScreenRoot) localRotation = parentTransform == null ? value : Quaternion.Inverse(parentTransform.rotation) * value; }
         }
-        public Vector3 eulerAngles { get => rotation.eulerAngles; set => rotation = Quaternion.Euler(value); }
         public Vector3 lossyScale => IsScreenRoot ? Vector3.one : parentTransform == null ? localScale : Vector3.Scale(parentTransform.lossyScale, localScale);
         public Vector3 forward { get => rotation * Vector3.forward; set => rotation = Quaternion.LookRotation(value); }
-        public Vector3 up => rotation * Vector3.up;
-        public Vector3 right => rotation * Vector3.right;
 
         public Vector3 TransformPoint(Vector3 point)
         {
@@ -59,27 +52,17 @@ namespace UnityEngine
         public Vector3 TransformDirection(Vector3 direction) => rotation * direction;
         public Vector3 InverseTransformDirection(Vector3 direction) => Quaternion.Inverse(rotation) * direction;
         public Vector3 TransformVector(Vector3 vector) => TransformPoint(vector) - TransformPoint(Vector3.zero);
-        public Vector3 InverseTransformVector(Vector3 vector) => InverseTransformPoint(vector) - InverseTransformPoint(Vector3.zero);
         static Vector3 Divide(Vector3 a, Vector3 b) => new Vector3(b.x == 0 ? 0 : a.x / b.x, b.y == 0 ? 0 : a.y / b.y, b.z == 0 ? 0 : a.z / b.z);
 
         public void SetPositionAndRotation(Vector3 worldPosition, Quaternion worldRotation) { rotation = worldRotation; position = worldPosition; }
-        public void SetLocalPositionAndRotation(Vector3 local, Quaternion localTurn) { localPosition = local; localRotation = localTurn; }
-        public void Translate(Vector3 offset) => position += offset;
         public void Rotate(Vector3 axis, float angle, Space relativeTo = Space.Self)
         {
             if (relativeTo == Space.Self) localRotation = localRotation * Quaternion.AngleAxis(angle, axis);
             else rotation = Quaternion.AngleAxis(angle, axis) * rotation;
         }
-        public void Rotate(Vector3 eulers, Space relativeTo = Space.Self)
-        {
-            if (relativeTo == Space.Self) localRotation = localRotation * Quaternion.Euler(eulers);
-            else rotation = Quaternion.Euler(eulers) * rotation;
-        }
         public void LookAt(Vector3 target) => LookAt(target, Vector3.up);
         public void LookAt(Vector3 target, Vector3 worldUp) { Vector3 d = target - position; if (d.sqrMagnitude > 0f) rotation = Quaternion.LookRotation(d, worldUp); }
-        public void LookAt(Transform target) => LookAt(target.position);
 
-        public void SetParent(Transform newParent) => SetParent(newParent, true);
         /// <summary>Reparents; the object and its children wake or sleep when their active state in the hierarchy changes.</summary>
         public void SetParent(Transform newParent, bool worldPositionStays)
         {
@@ -125,8 +108,6 @@ namespace UnityEngine
             if (!list.Remove(this)) return;
             list.Insert(Mathf.Clamp(index, 0, list.Count), this);
         }
-        public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
-        public void SetAsFirstSibling() => SetSiblingIndex(0);
     }
 
     public sealed class RectTransform : Transform
@@ -162,24 +143,6 @@ namespace UnityEngine
             get { Vector2 xy = AnchorReference + anchoredPosition; return new Vector3(xy.x, xy.y, depth); }
             set { anchoredPosition = (Vector2)value - AnchorReference; depth = value.z; }
         }
-        public Vector3 anchoredPosition3D { get => new Vector3(anchoredPosition.x, anchoredPosition.y, depth); set { anchoredPosition = value; depth = value.z; } }
-        public Vector2 offsetMin
-        {
-            get => anchoredPosition - Vector2.Scale(sizeDelta, pivot);
-            set { Vector2 offset = value - offsetMin; sizeDelta -= offset; anchoredPosition += Vector2.Scale(offset, Vector2.one - pivot); }
-        }
-        public Vector2 offsetMax
-        {
-            get => anchoredPosition + Vector2.Scale(sizeDelta, Vector2.one - pivot);
-            set { Vector2 offset = value - offsetMax; sizeDelta += offset; anchoredPosition += Vector2.Scale(offset, pivot); }
-        }
-        public void SetSizeWithCurrentAnchors(Axis axis, float size)
-        {
-            Vector2 parentSize = ParentRect.size;
-            if (axis == Axis.Horizontal) sizeDelta.x = size - parentSize.x * (anchorMax.x - anchorMin.x);
-            else sizeDelta.y = size - parentSize.y * (anchorMax.y - anchorMin.y);
-        }
-        public enum Axis { Horizontal, Vertical }
         public void GetWorldCorners(Vector3[] corners)
         {
             Rect r = rect;

@@ -12,7 +12,6 @@ namespace UnityEngine.InputSystem.Controls
         public bool isPressed { get; private set; }
         public bool wasPressedThisFrame => pressedFrame == Time.frameCount;
         public bool wasReleasedThisFrame => releasedFrame == Time.frameCount;
-        public float ReadValue() => isPressed ? 1f : 0f;
         // Stand-in controls, not Unity API: the change shows in isPressed at once and in
         // wasPressedThisFrame / wasReleasedThisFrame during the next frame only.
         public void Press() { if (isPressed) return; isPressed = true; pressedFrame = Time.frameCount + 1; }
@@ -31,7 +30,7 @@ namespace UnityEngine.InputSystem.Controls
 
 namespace UnityEngine.InputSystem
 {
-    public enum Key { None, Space, Enter, Escape, LeftArrow, RightArrow, UpArrow, DownArrow }
+    public enum Key { Space, Enter, Escape, LeftArrow, RightArrow, UpArrow, DownArrow }
 
     public sealed class Mouse
     {
@@ -40,7 +39,6 @@ namespace UnityEngine.InputSystem
         public ButtonControl leftButton { get; } = new ButtonControl("leftButton");
         public ButtonControl rightButton { get; } = new ButtonControl("rightButton");
         public ButtonControl middleButton { get; } = new ButtonControl("middleButton");
-        public void WarpCursorPosition(Vector2 position) => this.position.Set(position);
         internal void Reset() { leftButton.Reset(); rightButton.Reset(); middleButton.Reset(); position.Set(Vector2.zero); }
     }
 

@@ -55,7 +55,6 @@ namespace UnityEngine.InputSystem
             readonly ButtonControl control;
             internal CallbackContext(InputAction action, ButtonControl control) { this.action = action; this.control = control; }
             public InputAction action { get; }
-            public bool ReadValueAsButton() => control != null && control.isPressed;
         }
     }
 

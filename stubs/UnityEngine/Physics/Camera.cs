@@ -3,17 +3,13 @@ using System;
 
 namespace UnityEngine
 {
-    public enum CameraClearFlags { Skybox = 1, Color = 2, SolidColor = 2, Depth = 3, Nothing = 4 }
-
     public class Camera : Behaviour
     {
         public float fieldOfView { get; set; } = 60;
         public bool orthographic { get; set; }
         public float orthographicSize { get; set; } = 5;
         public float nearClipPlane { get; set; } = .3f;
-        public float farClipPlane { get; set; } = 1000;
         public Color backgroundColor { get; set; } = new Color(.192f, .302f, .475f, 0);
-        public CameraClearFlags clearFlags { get; set; } = CameraClearFlags.Skybox;
         public float aspect => Screen.width / (float)Screen.height;
         public int pixelWidth => Screen.width;
         public int pixelHeight => Screen.height;
@@ -56,13 +52,6 @@ namespace UnityEngine
             float px = orthographic ? l.x / w : l.x / (w * (Math.Abs(z) < 1e-7f ? (z < 0 ? -1e-7f : 1e-7f) : z));
             float py = orthographic ? l.y / h : l.y / (h * (Math.Abs(z) < 1e-7f ? (z < 0 ? -1e-7f : 1e-7f) : z));
             return new Vector3((px + 1f) * .5f * pixelWidth, (py + 1f) * .5f * pixelHeight, z);
-        }
-
-        public Vector3 ScreenToWorldPoint(Vector3 position)
-        {
-            Transform t = transform;
-            float h = HalfHeight, w = h * aspect, z = position.z, scale = orthographic ? 1 : z;
-            return t.position + t.rotation * new Vector3(NdcX(position.x) * w * scale, NdcY(position.y) * h * scale, z);
         }
     }
 }

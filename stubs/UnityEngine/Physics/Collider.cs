@@ -19,12 +19,6 @@ namespace UnityEngine
         // The shape if this collider's transform had the given world pose (its lossyScale is kept).
         internal abstract PhysicsShape ShapeAt(Vector3 position, Quaternion rotation);
 
-        public bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance)
-        {
-            hitInfo = default;
-            return InScene && Physics.Cast(this, ray.origin, ray.direction, maxDistance, out hitInfo);
-        }
-
         internal static float MaxAbs(float a, float b) => Math.Max(Math.Abs(a), Math.Abs(b));
     }
 

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum QueryTriggerInteraction { UseGlobal = 0, Ignore = 1, Collide = 2 }
+    public enum QueryTriggerInteraction { UseGlobal = 0, Collide = 2 }
 
     public struct RaycastHit
     {
@@ -13,8 +13,6 @@ namespace UnityEngine
         public Vector3 normal { get; set; }
         public float distance { get; set; }
         public Collider collider => hitCollider;
-        public Rigidbody rigidbody => hitCollider ? hitCollider.attachedRigidbody : null;
-        public Transform transform { get { var body = rigidbody; return body ? body.transform : hitCollider ? hitCollider.transform : null; } }
     }
 
     public struct ContactPoint
@@ -34,8 +32,6 @@ namespace UnityEngine
         public Collider collider { get; }
         public Rigidbody rigidbody { get; }
         public Vector3 relativeVelocity { get; }
-        public Transform transform => rigidbody ? rigidbody.transform : collider.transform;
-        public GameObject gameObject => rigidbody ? rigidbody.gameObject : collider.gameObject;
         public int contactCount => contactPoints.Length;
         public ContactPoint GetContact(int index) => contactPoints[index];
     }
@@ -53,10 +49,6 @@ namespace UnityEngine
                 if (Cast(c, ray.origin, ray.direction, maxDistance, out RaycastHit hit) && (!found || hit.distance < hitInfo.distance)) { hitInfo = hit; found = true; }
             return found;
         }
-
-        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = -5,
-            QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-            => Raycast(new Ray(origin, direction), out hitInfo, maxDistance, layerMask, queryTriggerInteraction);
 
         public static RaycastHit[] RaycastAll(Ray ray, float maxDistance = float.PositiveInfinity, int layerMask = -5,
             QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)

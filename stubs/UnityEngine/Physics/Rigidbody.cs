@@ -9,10 +9,8 @@ namespace UnityEngine
     [Flags]
     public enum RigidbodyConstraints
     {
-        None = 0,
         FreezePositionX = 2, FreezePositionY = 4, FreezePositionZ = 8,
-        FreezeRotationX = 16, FreezeRotationY = 32, FreezeRotationZ = 64,
-        FreezePosition = 14, FreezeRotation = 112, FreezeAll = 126
+        FreezeRotationX = 16, FreezeRotationY = 32, FreezeRotationZ = 64
     }
 
     public class Rigidbody : Component
@@ -115,8 +113,6 @@ namespace UnityEngine
         public void MovePosition(Vector3 target) { pendingPosition = target; sleeping = false; }
         public void MoveRotation(Quaternion target) { pendingRotation = target; sleeping = false; }
         public void WakeUp() => sleeping = false;
-        public void Sleep() { sleeping = true; velocity = spin = Vector3.zero; }
-        public bool IsSleeping() => sleeping;
 
         internal void ApplyPendingMoves()
         {

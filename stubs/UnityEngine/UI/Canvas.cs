@@ -1,29 +1,20 @@
 // Stand-in for the Unity engine: Canvas (whose per-frame update rebuilds the meshes of dirty graphics),
-// CanvasGroup, CanvasRenderer, RectTransformUtility, Font and the text enums. Nothing is drawn.
+// CanvasGroup, CanvasRenderer, RectTransformUtility and the text enums. Nothing is drawn.
 using System;
 using UnityEngine.UI;
 
 namespace UnityEngine
 {
-    public enum RenderMode { ScreenSpaceOverlay, ScreenSpaceCamera, WorldSpace }
-    public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
-    public enum FontStyle { Normal, Bold, Italic, BoldAndItalic }
-    public enum HorizontalWrapMode { Wrap, Overflow }
-    public enum VerticalWrapMode { Truncate, Overflow }
-
-    public class Font : Object
-    {
-        public Font() { }
-        public Font(string name) { this.name = name; }
-    }
+    public enum RenderMode { ScreenSpaceOverlay, WorldSpace }
+    public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter }
+    public enum HorizontalWrapMode { Wrap }
+    public enum VerticalWrapMode { Truncate }
 
     public sealed class Canvas : Behaviour
     {
         public RenderMode renderMode { get; set; }
         public int sortingOrder { get; set; }
         public float scaleFactor { get; set; } = 1f;
-        public bool pixelPerfect { get; set; }
-        public bool overrideSorting { get; set; }
         public Camera worldCamera { get; set; }
         public bool isRootCanvas => rootCanvas == this;
         public Canvas rootCanvas
@@ -60,9 +51,6 @@ namespace UnityEngine
         Color color = Color.white;
         public bool cull { get; set; }
         public void SetAlpha(float alpha) => color.a = alpha;
-        public float GetAlpha() => color.a;
-        public void SetColor(Color value) => color = value;
-        public Color GetColor() => color;
         // This renderer's alpha times the alpha of the enabled CanvasGroups above it.
         public float GetInheritedAlpha()
         {
@@ -101,7 +89,5 @@ namespace UnityEngine
 
         public static bool RectangleContainsScreenPoint(RectTransform rect, Vector2 screenPoint, Camera cam = null)
             => ScreenPointToLocalPointInRectangle(rect, screenPoint, cam, out Vector2 local) && rect.rect.Contains(local);
-
-        public static Vector2 WorldToScreenPoint(Camera cam, Vector3 worldPoint) => cam != null ? (Vector2)cam.WorldToScreenPoint(worldPoint) : new Vector2(worldPoint.x, worldPoint.y);
     }
 }

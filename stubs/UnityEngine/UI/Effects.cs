@@ -25,7 +25,6 @@ namespace UnityEngine.UI
             get => m_EffectDistance;
             set { m_EffectDistance = new Vector2(Mathf.Clamp(value.x, -600f, 600f), Mathf.Clamp(value.y, -600f, 600f)); Dirty(); }
         }
-        public bool useGraphicAlpha { get => m_UseGraphicAlpha; set { m_UseGraphicAlpha = value; Dirty(); } }
         void Dirty() { if (graphic) graphic.SetVerticesDirty(); }
 
         // Each vertex of [start, end) gets a copy appended, and the original slot becomes the shifted
@@ -71,15 +70,9 @@ namespace UnityEngine.UI
 
     public class Mask : UIBehaviour
     {
-        [SerializeField] bool m_ShowMaskGraphic = true;
-        public bool showMaskGraphic { get => m_ShowMaskGraphic; set { m_ShowMaskGraphic = value; if (graphic) graphic.SetMaterialDirty(); } }
-        public Graphic graphic => GetComponent<Graphic>();
-        public RectTransform rectTransform => transform as RectTransform;
-        public virtual bool MaskEnabled() => IsActive() && graphic != null;
     }
 
     public class RectMask2D : UIBehaviour
     {
-        public RectTransform rectTransform => transform as RectTransform;
     }
 }

@@ -10,22 +10,7 @@ namespace UnityEngine.UI
     {
         static readonly List<Selectable> s_Enabled = new List<Selectable>();
         [SerializeField] bool m_Interactable = true;
-        [SerializeField] Graphic m_TargetGraphic;
         protected bool isPointerInside, isPointerDown, hasSelection;
-
-        public bool interactable
-        {
-            get => m_Interactable;
-            set
-            {
-                if (m_Interactable == value) return;
-                m_Interactable = value;
-                if (!value && EventSystem.current != null && EventSystem.current.currentSelectedGameObject == gameObject)
-                    EventSystem.current.SetSelectedGameObject(null);
-            }
-        }
-        public Graphic targetGraphic { get => m_TargetGraphic; set => m_TargetGraphic = value; }
-        public Image image { get => m_TargetGraphic as Image; set => m_TargetGraphic = value; }
 
         // Interactable, and no enabled CanvasGroup above (up to one that ignores its parents) forbids it.
         public virtual bool IsInteractable()
@@ -42,12 +27,6 @@ namespace UnityEngine.UI
 
         protected override void OnEnable() { base.OnEnable(); if (!s_Enabled.Contains(this)) s_Enabled.Add(this); }
         protected override void OnDisable() { s_Enabled.Remove(this); isPointerInside = isPointerDown = hasSelection = false; base.OnDisable(); }
-
-        public virtual void Select()
-        {
-            if (EventSystem.current == null || EventSystem.current.alreadySelecting) return;
-            EventSystem.current.SetSelectedGameObject(gameObject);
-        }
 
         // The nearest interactable Selectable in a direction: the best ratio of distance along the
         // direction to squared distance, measured from this rect's edge to the other's centre.
@@ -98,7 +77,6 @@ namespace UnityEngine.UI
         public virtual void OnPointerExit(PointerEventData eventData) => isPointerInside = false;
         public virtual void OnSelect(BaseEventData eventData) => hasSelection = true;
         public virtual void OnDeselect(BaseEventData eventData) => hasSelection = false;
-        protected bool IsPressed() => IsActive() && isPointerDown;
     }
 
     public class Button : Selectable, IPointerClickHandler, ISubmitHandler
@@ -140,17 +118,12 @@ namespace UnityEngine.UI
     public class Slider : Selectable, IDragHandler
     {
         [Serializable] public class SliderEvent : UnityEvent<float> { }
-        [SerializeField] RectTransform m_FillRect, m_HandleRect;
         [SerializeField] float m_MinValue, m_MaxValue = 1f, m_Value;
-        [SerializeField] bool m_WholeNumbers;
         [SerializeField] SliderEvent m_OnValueChanged = new SliderEvent();
 
-        public RectTransform fillRect { get => m_FillRect; set { m_FillRect = value; UpdateVisuals(); } }
-        public RectTransform handleRect { get => m_HandleRect; set { m_HandleRect = value; UpdateVisuals(); } }
-        public float minValue { get => m_MinValue; set { if (m_MinValue == value) return; m_MinValue = value; Set(m_Value); UpdateVisuals(); } }
-        public float maxValue { get => m_MaxValue; set { if (m_MaxValue == value) return; m_MaxValue = value; Set(m_Value); UpdateVisuals(); } }
-        public bool wholeNumbers { get => m_WholeNumbers; set { if (m_WholeNumbers == value) return; m_WholeNumbers = value; Set(m_Value); UpdateVisuals(); } }
-        public virtual float value { get => m_WholeNumbers ? Mathf.Round(m_Value) : m_Value; set => Set(value); }
+        public float minValue { get => m_MinValue; set { if (m_MinValue == value) return; m_MinValue = value; Set(m_Value); } }
+        public float maxValue { get => m_MaxValue; set { if (m_MaxValue == value) return; m_MaxValue = value; Set(m_Value); } }
+        public virtual float value { get => m_Value; set => Set(value); }
         public float normalizedValue
         {
             get => Mathf.Approximately(minValue, maxValue) ? 0f : Mathf.InverseLerp(minValue, maxValue, value);
@@ -158,43 +131,24 @@ namespace UnityEngine.UI
         }
         public SliderEvent onValueChanged { get => m_OnValueChanged; set => m_OnValueChanged = value; }
         public virtual void SetValueWithoutNotify(float input) => Set(input, false);
-        float stepSize => m_WholeNumbers ? 1f : (maxValue - minValue) * .1f;
+        float stepSize => (maxValue - minValue) * .1f;
 
         protected virtual void Set(float input, bool sendCallback = true)
         {
             float next = Mathf.Clamp(input, minValue, maxValue);
-            if (m_WholeNumbers) next = Mathf.Round(next);
             if (m_Value == next) return;
             m_Value = next;
-            UpdateVisuals();
             if (sendCallback) m_OnValueChanged.Invoke(next);
         }
 
-        protected override void OnEnable() { base.OnEnable(); Set(m_Value, false); UpdateVisuals(); }
-
-        // The fill rect spans the anchors 0..value (a Filled image takes fillAmount instead); the handle
-        // sits at the value.
-        void UpdateVisuals()
-        {
-            float n = normalizedValue;
-            if (m_FillRect)
-            {
-                Image fill = m_FillRect.GetComponent<Image>();
-                m_FillRect.anchorMin = Vector2.zero;
-                m_FillRect.anchorMax = fill && fill.type == Image.Type.Filled ? Vector2.one : new Vector2(n, 1f);
-                if (fill && fill.type == Image.Type.Filled) fill.fillAmount = n;
-            }
-            if (m_HandleRect) { m_HandleRect.anchorMin = new Vector2(n, 0f); m_HandleRect.anchorMax = new Vector2(n, 1f); }
-        }
+        protected override void OnEnable() { base.OnEnable(); Set(m_Value, false); }
 
         bool MayDrag(PointerEventData e) => IsActive() && IsInteractable() && e.button == PointerEventData.InputButton.Left;
 
-        // The value under the pointer: its x as a fraction of the handle's (else the fill's) container,
-        // or of the slider's own rect when it has neither.
+        // The value under the pointer: its x as a fraction of the slider's rect.
         void UpdateDrag(PointerEventData e)
         {
-            RectTransform area = m_HandleRect && m_HandleRect.parent is RectTransform h ? h
-                : m_FillRect && m_FillRect.parent is RectTransform f ? f : transform as RectTransform;
+            RectTransform area = transform as RectTransform;
             if (area == null || area.rect.width <= 0f) return;
             if (!RectTransformUtility.ScreenPointToLocalPointInRectangle(area, e.position, null, out Vector2 local)) return;
             normalizedValue = Mathf.Clamp01((local.x - area.rect.x) / area.rect.width);

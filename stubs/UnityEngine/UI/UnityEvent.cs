@@ -12,7 +12,6 @@ namespace UnityEngine.Events
         readonly List<Delegate> calls = new List<Delegate>();
         private protected void Add(Delegate call) { if (call != null) calls.Add(call); }
         private protected void Remove(Delegate call) => calls.RemoveAll(c => c.Equals(call));
-        public void RemoveAllListeners() => calls.Clear();
         // A snapshot, so listeners added or removed during Invoke count from the next one; a listener
         // whose target is a destroyed object is skipped, as Unity does.
         private protected IEnumerable<T> Calls<T>() where T : Delegate
@@ -34,7 +33,6 @@ namespace UnityEngine.Events
     public class UnityEvent<T0> : UnityEventBase
     {
         public void AddListener(UnityAction<T0> call) => Add(call);
-        public void RemoveListener(UnityAction<T0> call) => Remove(call);
         public void Invoke(T0 arg0) { foreach (UnityAction<T0> call in Calls<UnityAction<T0>>()) call(arg0); }
     }
 }
