@@ -18,11 +18,11 @@ namespace UnityEngine
         public string tag = "Untagged";
         public int layer;
 
-        public GameObject(string name, params Type[] types) : this(name, types.Contains(typeof(RectTransform)), true)
+        public GameObject(string name, params Type[] types) : this(name, types.Contains(typeof(RectTransform)))
         {
             foreach (Type type in types) if (type != typeof(Transform) && type != typeof(RectTransform)) AddComponent(type);
         }
-        internal GameObject(string name, bool rect, bool register)
+        internal GameObject(string name, bool rect)
         {
             this.name = name;
             transform = rect ? new RectTransform() : new Transform();

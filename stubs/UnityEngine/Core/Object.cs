@@ -79,7 +79,7 @@ namespace UnityEngine
 
         static GameObject CloneTree(GameObject source, Dictionary<Object, Object> map)
         {
-            var copy = new GameObject(source.name, source.transform is RectTransform, false);
+            var copy = new GameObject(source.name, source.transform is RectTransform);
             copy.activeSelfFlag = false;
             copy.tag = source.tag; copy.layer = source.layer;
             map[source] = copy; map[source.transform] = copy.transform;
@@ -105,7 +105,7 @@ namespace UnityEngine
             if (copyFields.TryGetValue(type, out var found)) return found;
             var list = new List<FieldInfo>();
             for (Type t = type; t != null && t != typeof(MonoBehaviour) && t != typeof(Behaviour) && t != typeof(Component) && t != typeof(Object); t = t.BaseType)
-                list.AddRange(t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly).Where(f => !f.IsInitOnly || true));
+                list.AddRange(t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly));
             return copyFields[type] = list.ToArray();
         }
         static void CopyFields(Component from, Component to, Dictionary<Object, Object> map)
