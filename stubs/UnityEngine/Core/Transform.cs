@@ -99,7 +99,6 @@ namespace UnityEngine
             }
             return current;
         }
-        public bool IsChildOf(Transform other) { for (Transform t = this; t != null; t = t.parentTransform) if (t == other) return true; return false; }
         IList<Transform> Siblings => parentTransform != null ? parentTransform.children : (IList<Transform>)Engine.Roots;
         public int GetSiblingIndex() => Siblings.IndexOf(this);
         public void SetSiblingIndex(int index)

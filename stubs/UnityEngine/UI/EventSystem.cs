@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine: the EventSystem with the work of Unity's input module (pointer press,
-// release, click, enter/exit and drag over the topmost UI graphic; submit and move from the keyboard to
+// release, click and drag over the topmost UI graphic; submit and move from the keyboard to
 // the selected object), the handler interfaces, the event data and ExecuteEvents. Nothing is drawn.
 using System;
 using System.Collections.Generic;
@@ -13,13 +13,9 @@ namespace UnityEngine.EventSystems
     public interface IPointerDownHandler : IEventSystemHandler { void OnPointerDown(PointerEventData eventData); }
     public interface IPointerUpHandler : IEventSystemHandler { void OnPointerUp(PointerEventData eventData); }
     public interface IPointerClickHandler : IEventSystemHandler { void OnPointerClick(PointerEventData eventData); }
-    public interface IPointerEnterHandler : IEventSystemHandler { void OnPointerEnter(PointerEventData eventData); }
-    public interface IPointerExitHandler : IEventSystemHandler { void OnPointerExit(PointerEventData eventData); }
     public interface IDragHandler : IEventSystemHandler { void OnDrag(PointerEventData eventData); }
     public interface ISubmitHandler : IEventSystemHandler { void OnSubmit(BaseEventData eventData); }
     public interface IMoveHandler : IEventSystemHandler { void OnMove(AxisEventData eventData); }
-    public interface ISelectHandler : IEventSystemHandler { void OnSelect(BaseEventData eventData); }
-    public interface IDeselectHandler : IEventSystemHandler { void OnDeselect(BaseEventData eventData); }
 
     public enum MoveDirection { Left, Up, Right, Down, None }
 
@@ -32,7 +28,7 @@ namespace UnityEngine.EventSystems
         public GameObject selectedObject
         {
             get => m_EventSystem ? m_EventSystem.currentSelectedGameObject : null;
-            set { if (m_EventSystem) m_EventSystem.SetSelectedGameObject(value, this); }
+            set { if (m_EventSystem) m_EventSystem.SetSelectedGameObject(value); }
         }
     }
 
@@ -43,16 +39,9 @@ namespace UnityEngine.EventSystems
         public InputButton button { get; set; }
         public Vector2 position { get; set; }
         public Vector2 delta { get; set; }
-        public Vector2 pressPosition { get; set; }
-        public GameObject pointerEnter { get; set; }
-        public GameObject pointerPress { get; set; }
-        public GameObject rawPointerPress { get; set; }
         public GameObject pointerClick { get; set; }
         public GameObject pointerDrag { get; set; }
         public bool eligibleForClick { get; set; }
-        public int clickCount { get; set; }
-        public float clickTime { get; set; }
-        public bool dragging { get; set; }
     }
 
     public class AxisEventData : BaseEventData
@@ -68,13 +57,9 @@ namespace UnityEngine.EventSystems
         public static EventFunction<IPointerDownHandler> pointerDownHandler { get; } = (h, d) => h.OnPointerDown((PointerEventData)d);
         public static EventFunction<IPointerUpHandler> pointerUpHandler { get; } = (h, d) => h.OnPointerUp((PointerEventData)d);
         public static EventFunction<IPointerClickHandler> pointerClickHandler { get; } = (h, d) => h.OnPointerClick((PointerEventData)d);
-        public static EventFunction<IPointerEnterHandler> pointerEnterHandler { get; } = (h, d) => h.OnPointerEnter((PointerEventData)d);
-        public static EventFunction<IPointerExitHandler> pointerExitHandler { get; } = (h, d) => h.OnPointerExit((PointerEventData)d);
         public static EventFunction<IDragHandler> dragHandler { get; } = (h, d) => h.OnDrag((PointerEventData)d);
         public static EventFunction<ISubmitHandler> submitHandler { get; } = (h, d) => h.OnSubmit(d);
         public static EventFunction<IMoveHandler> moveHandler { get; } = (h, d) => h.OnMove((AxisEventData)d);
-        public static EventFunction<ISelectHandler> selectHandler { get; } = (h, d) => h.OnSelect(d);
-        public static EventFunction<IDeselectHandler> deselectHandler { get; } = (h, d) => h.OnDeselect(d);
 
         // The components of an active object that implement T; a Behaviour only while active and enabled.
         static List<T> Handlers<T>(GameObject target) where T : IEventSystemHandler
@@ -130,26 +115,12 @@ namespace UnityEngine.EventSystems
         PointerEventData pointer;
         GameObject upTarget;
         public bool sendNavigationEvents { get; set; } = true;
-        public bool alreadySelecting { get; private set; }
         public GameObject currentSelectedGameObject => selected;
 
         protected override void OnEnable() { base.OnEnable(); if (current == null) current = this; }
         protected override void OnDisable() { if (s_Current == this) s_Current = null; pointer = null; upTarget = null; base.OnDisable(); }
 
-        public void SetSelectedGameObject(GameObject selection) => SetSelectedGameObject(selection, new BaseEventData(this));
-        public void SetSelectedGameObject(GameObject selection, BaseEventData pointer)
-        {
-            if (alreadySelecting) { Debug.LogError("Attempting to select " + selection + " while already selecting an object."); return; }
-            alreadySelecting = true;
-            try
-            {
-                if (selection == selected) return;
-                ExecuteEvents.Execute(selected, pointer, ExecuteEvents.deselectHandler);
-                selected = selection;
-                ExecuteEvents.Execute(selected, pointer, ExecuteEvents.selectHandler);
-            }
-            finally { alreadySelecting = false; }
-        }
+        public void SetSelectedGameObject(GameObject selection) => selected = selection;
 
         public bool IsPointerOverGameObject() => Mouse.current != null && Raycast(Mouse.current.position.ReadValue()) != null;
 
@@ -258,26 +229,19 @@ namespace UnityEngine.EventSystems
             GameObject over = hit ? hit.gameObject : null;
             if (mouse.leftButton.wasPressedThisFrame) Press(e, over);
             if (mouse.leftButton.wasReleasedThisFrame) Release(e, over);
-            Hover(e, over);
             if (mouse.leftButton.isPressed && !mouse.leftButton.wasPressedThisFrame && e.pointerDrag != null && e.delta.sqrMagnitude > 0f)
-            {
-                e.dragging = true;
                 ExecuteEvents.Execute(e.pointerDrag, e, ExecuteEvents.dragHandler);
-            }
         }
 
         void Press(PointerEventData e, GameObject over)
         {
-            e.eligibleForClick = true; e.delta = Vector2.zero; e.dragging = false; e.pressPosition = e.position; e.rawPointerPress = over;
+            e.eligibleForClick = true; e.delta = Vector2.zero;
             // A press away from the selected object's hierarchy drops the selection; a Selectable pressed
             // selects itself in its OnPointerDown.
-            if (ExecuteEvents.GetEventHandler<ISelectHandler>(over) != selected) SetSelectedGameObject(null, e);
+            Selectable pressed = over ? over.GetComponentInParent<Selectable>() : null;
+            if ((pressed ? pressed.gameObject : null) != selected) SetSelectedGameObject(null);
             GameObject click = ExecuteEvents.GetEventHandler<IPointerClickHandler>(over);
-            float now = Time.unscaledTime;
-            e.clickCount = click != null && click == e.pointerClick && now - e.clickTime < .3f ? e.clickCount + 1 : 1;
-            e.clickTime = now;
-            GameObject down = ExecuteEvents.ExecuteHierarchy(over, e, ExecuteEvents.pointerDownHandler);
-            e.pointerPress = down != null ? down : click;
+            ExecuteEvents.ExecuteHierarchy(over, e, ExecuteEvents.pointerDownHandler);
             e.pointerClick = click;
             e.pointerDrag = ExecuteEvents.GetEventHandler<IDragHandler>(over);
             upTarget = ExecuteEvents.GetEventHandler<IPointerUpHandler>(over);
@@ -289,22 +253,8 @@ namespace UnityEngine.EventSystems
             GameObject click = ExecuteEvents.GetEventHandler<IPointerClickHandler>(over);
             if (e.pointerClick != null && e.pointerClick == click && e.eligibleForClick)
                 ExecuteEvents.Execute(e.pointerClick, e, ExecuteEvents.pointerClickHandler);
-            e.eligibleForClick = false; e.pointerPress = e.rawPointerPress = e.pointerDrag = null; e.dragging = false; upTarget = null;
+            e.eligibleForClick = false; e.pointerDrag = null; upTarget = null;
         }
 
-        // Exit goes to the old hovered object and its parents up to the common ancestor, enter to the new.
-        void Hover(PointerEventData e, GameObject over)
-        {
-            if (e.pointerEnter == over) return;
-            Transform common = null;
-            if (e.pointerEnter != null && over != null)
-                for (Transform t = e.pointerEnter.transform; t != null && common == null; t = t.parent)
-                    if (over.transform.IsChildOf(t)) common = t;
-            for (Transform t = e.pointerEnter != null ? e.pointerEnter.transform : null; t != null && t != common; t = t.parent)
-                ExecuteEvents.Execute(t.gameObject, e, ExecuteEvents.pointerExitHandler);
-            e.pointerEnter = over;
-            for (Transform t = over != null ? over.transform : null; t != null && t != common; t = t.parent)
-                ExecuteEvents.Execute(t.gameObject, e, ExecuteEvents.pointerEnterHandler);
-        }
     }
 }

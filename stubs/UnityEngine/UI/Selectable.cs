@@ -6,11 +6,10 @@ using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
 {
-    public class Selectable : UIBehaviour, IMoveHandler, IPointerDownHandler, IPointerUpHandler, IPointerEnterHandler, IPointerExitHandler, ISelectHandler, IDeselectHandler
+    public class Selectable : UIBehaviour, IMoveHandler, IPointerDownHandler
     {
         static readonly List<Selectable> s_Enabled = new List<Selectable>();
         [SerializeField] bool m_Interactable = true;
-        protected bool isPointerInside, isPointerDown, hasSelection;
 
         // Interactable, and no enabled CanvasGroup above (up to one that ignores its parents) forbids it.
         public virtual bool IsInteractable()
@@ -26,7 +25,7 @@ namespace UnityEngine.UI
         }
 
         protected override void OnEnable() { base.OnEnable(); if (!s_Enabled.Contains(this)) s_Enabled.Add(this); }
-        protected override void OnDisable() { s_Enabled.Remove(this); isPointerInside = isPointerDown = hasSelection = false; base.OnDisable(); }
+        protected override void OnDisable() { s_Enabled.Remove(this); base.OnDisable(); }
 
         // The nearest interactable Selectable in a direction: the best ratio of distance along the
         // direction to squared distance, measured from this rect's edge to the other's centre.
@@ -69,14 +68,8 @@ namespace UnityEngine.UI
         public virtual void OnPointerDown(PointerEventData eventData)
         {
             if (eventData.button != PointerEventData.InputButton.Left) return;
-            if (IsInteractable() && EventSystem.current != null) EventSystem.current.SetSelectedGameObject(gameObject, eventData);
-            isPointerDown = true;
+            if (IsInteractable() && EventSystem.current != null) EventSystem.current.SetSelectedGameObject(gameObject);
         }
-        public virtual void OnPointerUp(PointerEventData eventData) { if (eventData.button == PointerEventData.InputButton.Left) isPointerDown = false; }
-        public virtual void OnPointerEnter(PointerEventData eventData) => isPointerInside = true;
-        public virtual void OnPointerExit(PointerEventData eventData) => isPointerInside = false;
-        public virtual void OnSelect(BaseEventData eventData) => hasSelection = true;
-        public virtual void OnDeselect(BaseEventData eventData) => hasSelection = false;
     }
 
     public class Button : Selectable, IPointerClickHandler, ISubmitHandler
