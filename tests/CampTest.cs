@@ -54,6 +54,12 @@ namespace ElraNix.Tests
             return sounds;
         }
 
+        protected static ElraNix.Core.NightRunController Run => Find<ElraNix.Core.NightRunController>();
+        protected static ElraNix.Fire.FireController Fire => Find<ElraNix.Fire.FireController>();
+        /// <summary>The loose fuel of that kind nearest the belt's start.</summary>
+        protected static ElraNix.Fuel.FuelItem Loose(ElraNix.Fuel.FuelKind kind) => Find<ElraNix.Fuel.FuelDragController>().Items
+            .Where(i => i.gameObject.activeSelf && i.SlotIndex < 0 && !i.InShelter && i.Kind == kind).OrderBy(i => -i.transform.position.x).FirstOrDefault();
+
         protected static T Find<T>() where T : Component => UnityEngine.Object.FindObjectsByType<T>(FindObjectsInactive.Include, FindObjectsSortMode.None).First();
         protected static T Named<T>(string name) where T : Component =>
             UnityEngine.Object.FindObjectsByType<T>(FindObjectsInactive.Include, FindObjectsSortMode.None).First(c => c.name == name);

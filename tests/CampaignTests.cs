@@ -13,16 +13,12 @@ namespace ElraNix.Tests
 {
     public sealed class CampaignTests : CampTest
     {
-        static NightRunController Run => Find<NightRunController>();
-        static FireController Fire => Find<FireController>();
-
         /// <summary>Feeds the fire as a player would, papers and chopped logs from the belt, until the night ends.</summary>
         static void FeedUntilDawn()
         {
             var drag = Find<FuelDragController>();
             while (Run.Outcome == NightOutcome.Playing)
             {
-                FuelItem Loose(FuelKind kind) => drag.Items.FirstOrDefault(i => i.gameObject.activeSelf && i.SlotIndex < 0 && i.Kind == kind);
                 FuelItem log = Loose(FuelKind.DryLog), paper = Loose(FuelKind.Paper);
                 var tree = new[] { "Tree 1", "Tree 2", "Tree 3" }.Select(Named<ChoppableTree>).FirstOrDefault(t => t.Phase == TreePhase.Standing);
                 bool free = drag.OccupiedCount < 3, rain = Run.Elapsed % 65 is > 28 and < 41;

@@ -12,15 +12,10 @@ namespace ElraNix.Tests
     /// <summary>Night helpers of the axe, event and quest tests.</summary>
     public abstract class NightPlayTest : CampTest
     {
-        protected static NightRunController Run => Find<NightRunController>();
-        protected static FireController Fire => Find<FireController>();
         protected static CampNightEvents Events => Find<CampNightEvents>();
         protected static FuelConveyor Belt => Find<FuelConveyor>();
         static bool Live => Run.Outcome == NightOutcome.Playing && !Run.Paused;
         protected static EscapedEmber Ember(int n) => Named<EscapedEmber>("Ember " + n);
-        /// <summary>The loose fuel of that kind nearest the belt's start.</summary>
-        protected static FuelItem Loose(FuelKind kind) => Find<FuelDragController>().Items
-            .Where(i => i.gameObject.activeSelf && i.SlotIndex < 0 && !i.InShelter && i.Kind == kind).OrderBy(i => -i.transform.position.x).FirstOrDefault();
         /// <summary>How many times the pool has put out papers, or logs: each new piece raises its item's Generation.</summary>
         protected static int Issued(bool papers) => Find<FuelDragController>().Items.Where(i => i.TemplateKind == FuelKind.Paper == papers).Sum(i => i.Generation);
         protected static void Wait(float s) => Play(FormattableString.Invariant($"wait {s}"));

@@ -13,7 +13,6 @@ namespace ElraNix.Tests
 {
     public sealed class MenuTests : CampTest
     {
-        static NightRunController Run => Find<NightRunController>();
         static string[] Home => new[] { Shown("Subtitle"), Shown("Play label"), Shown("Exit label") };
         static void Settle() => Play("wait 0.3");
 
