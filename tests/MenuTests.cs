@@ -33,6 +33,7 @@ namespace ElraNix.Tests
             Assert.That(Find<BackgroundMusic>().Source.volume, Is.EqualTo(.4f).Within(1e-4));
             Assert.That(Find<CampWeatherPresentation>().effectsVolume, Is.EqualTo(.5f).Within(1e-4));
             Assert.That(new[] { Screen.fullScreen, PlayerPrefs.GetInt(CampMenuController.FullscreenKey, 1) == 1 }, Is.All.False);
+            Assert.That(Named<Slider>("Music volume").fillRect.anchorMax.x, Is.EqualTo(.4f).Within(1e-4), "the fill shows it");
             Restart(); Play("click Настройки"); Settle();
             Assert.That(new[] { Shown("Music value"), Shown("Effects value") }, Is.EqualTo(new[] { "40%", "50%" }));
             Assert.That(Named<Toggle>("Fullscreen").isOn || Screen.fullScreen, Is.False);
@@ -87,7 +88,9 @@ namespace ElraNix.Tests
             Assert.That(Home, Is.EqualTo(new[] { "Пауза · ночь 1", "Продолжить", "В главное меню" }));
             Play("key escape", "wait 1");
             Assert.That(Shown("Clock"), Is.EqualTo("02:59"), "the pause held the clock");
-            Play("key escape"); Settle();
+            Play("key escape");
+            Assert.That(Named<CampWindowMotion>("Home card").Alpha, Is.LessThan(.5f), "the card fades in again");
+            Settle();
             Assert.That(new[] { Run.Paused, Shown("Clock") == null }, Is.All.True);
             Play("click В главное меню"); Settle();
             Assert.That(Home, Is.EqualTo(new[] { "Сохрани огонь до рассвета", "Играть", "Выход" }));

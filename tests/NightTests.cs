@@ -25,7 +25,9 @@ namespace ElraNix.Tests
             Play("wait 2");
             Assert.That(Shown("Clock"), Is.EqualTo(clock), "the clock stops with the fire");
             Play("click Начать заново");
-            Assert.That(new[] { Shown("Clock"), Shown("Heat"), Shown("Defeat title") }, Is.EqualTo(new[] { "03:00", "80 / 100", null }));
+            Assert.That(new[] { Shown("Clock"), Shown("Heat") }, Is.EqualTo(new[] { "03:00", "80 / 100" }));
+            Play("wait 0.2");
+            Assert.That(Shown("Defeat title"), Is.Null, "the defeat card has faded out");
         }
 
         [Test] public void TheFireAndTheNightStepInTwentiethsOfASecondAndStopWhenTheFireDies()

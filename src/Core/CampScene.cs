@@ -7,6 +7,7 @@ using ElraNix.UI;
 using ElraNix.Visuals;
 using UnityEngine;
 using UnityEngine.EventSystems;
+using UnityEngine.InputSystem.UI;
 using UnityEngine.UI;
 
 namespace ElraNix.Core
@@ -24,18 +25,20 @@ namespace ElraNix.Core
         static readonly Vector2 TL = new Vector2(0, 1), TC = new Vector2(.5f, 1), TR = Vector2.one, MC = new Vector2(.5f, .5f), ML = new Vector2(0, .5f), MR = new Vector2(1, .5f), BC = new Vector2(.5f, 0);
         static readonly Color Ivory = new Color(.95f, .93f, .86f), Muted = new Color(.7f, .73f, .65f), Amber = new Color(1f, .69f, .33f), Ink = new Color(.1f, .09f, .08f),
             Track = new Color(.12f, .13f, .12f, .9f), Bark = new Color(.33f, .22f, .14f), Needles = new Color(.13f, .27f, .18f), Stone = new Color(.38f, .37f, .35f);
+        static Font font;
 
         [RuntimeInitializeOnLoadMethod(RuntimeInitializeLoadType.AfterSceneLoad)]
         public static void Build()
         {
             var root = new GameObject("Camp"); root.SetActive(false); var r = root.transform;
+            font = Resources.GetBuiltinResource<Font>("LegacyRuntime.ttf");
 
             // Camera, moon, input.
             var cam = Node("Main Camera", r, P(0, 11, -12.5f)).AddComponent<Camera>();
-            cam.transform.LookAt(P(0, 0, -1.2f)); cam.fieldOfView = 50; cam.backgroundColor = new Color(.078f, .14f, .18f);
+            cam.tag = "MainCamera"; cam.transform.LookAt(P(0, 0, -1.2f)); cam.fieldOfView = 50; cam.backgroundColor = new Color(.078f, .14f, .18f);
             cam.gameObject.AddComponent<AudioListener>();
             var moon = Lamp("Moon", r, P(0, 12, 0), LightType.Directional, new Color(.67f, .77f, .87f), .85f, 0); moon.transform.rotation = Quaternion.Euler(50, -30, 0);
-            Node("EventSystem", r, Vector3.zero).AddComponent<EventSystem>();
+            var eventSystem = Node("EventSystem", r, Vector3.zero); eventSystem.AddComponent<EventSystem>(); eventSystem.AddComponent<InputSystemUIInputModule>();
 
             // The fire: controller and night clock on one object, slots, drop rings, flames, coals and light.
             var fireGo = Node("Campfire", r, Vector3.zero); var ft = fireGo.transform;
@@ -173,7 +176,7 @@ namespace ElraNix.Core
 
             // One screen-space canvas: the HUD, its cards, the ending and the menu on top.
             var canvasGo = new GameObject("Canvas", typeof(RectTransform)); var ui = (RectTransform)canvasGo.transform; ui.SetParent(r, false);
-            canvasGo.AddComponent<Canvas>().renderMode = RenderMode.ScreenSpaceOverlay; canvasGo.AddComponent<CampWindowMotionRunner>();
+            canvasGo.AddComponent<Canvas>().renderMode = RenderMode.ScreenSpaceOverlay; canvasGo.AddComponent<GraphicRaycaster>(); canvasGo.AddComponent<CampWindowMotionRunner>();
             var hud = Stretch("Game HUD", ui); var skin = hud.gameObject.AddComponent<CampHudSkin>(); var eventHud = hud.gameObject.AddComponent<CampEventHud>();
 
             var heatPanel = Panel("Heat panel", hud, TL, TL, V(32, -32), V(440, 140));
@@ -419,7 +422,7 @@ namespace ElraNix.Core
         static Text Label(string name, Transform parent, Vector2 anchor, Vector2 pivot, Vector2 position, Vector2 size, string value, int fontSize, Color color, TextAnchor alignment = TextAnchor.UpperLeft)
         {
             var text = Ui(name, parent, anchor, pivot, position, size).gameObject.AddComponent<Text>();
-            text.text = value; text.fontSize = fontSize; text.color = color; text.alignment = alignment; text.raycastTarget = false; return text;
+            text.font = font; text.text = value; text.fontSize = fontSize; text.color = color; text.alignment = alignment; text.raycastTarget = false; return text;
         }
         /// <summary>A text placed from its parent's top-left corner, y counting down.</summary>
         static Text Line(string name, Transform parent, float x, float y, float width, float height, string value, int fontSize, Color color, TextAnchor alignment = TextAnchor.UpperLeft)
@@ -441,15 +444,15 @@ namespace ElraNix.Core
         static Slider Bar(string name, Transform parent, float y)
         {
             var rect = Ui(name, parent, TL, TL, V(48, -y), V(464, 32)); var image = rect.gameObject.AddComponent<Image>(); image.color = Track; image.raycastTarget = true;
-            Picture(name + " fill", rect, ML, ML, Vector2.zero, V(464, 8), Amber);
-            var slider = rect.gameObject.AddComponent<Slider>(); slider.minValue = 0; slider.maxValue = 1; return slider;
+            var fill = Picture(name + " fill", Ui(name + " fill area", rect, ML, ML, Vector2.zero, V(464, 8)), ML, ML, Vector2.zero, Vector2.zero, Amber);
+            var slider = rect.gameObject.AddComponent<Slider>(); slider.minValue = 0; slider.maxValue = 1; slider.fillRect = fill.rectTransform; return slider;
         }
         static Toggle Check(string name, Transform parent, float y, string label)
         {
             var rect = Ui(name, parent, TL, TL, V(48, -y), V(464, 44)); var image = rect.gameObject.AddComponent<Image>(); image.color = new Color(0, 0, 0, .01f); image.raycastTarget = true;
-            Picture(name + " box", rect, ML, ML, V(4, 0), V(32, 32), Track);
+            var box = Picture(name + " box", rect, ML, ML, V(4, 0), V(32, 32), Track).transform;
             Line(name + " label", rect, 52, 8, 400, 30, label, 22, Ivory);
-            var toggle = rect.gameObject.AddComponent<Toggle>(); toggle.isOn = false; return toggle;
+            var toggle = rect.gameObject.AddComponent<Toggle>(); toggle.graphic = Picture(name + " checkmark", box, MC, MC, Vector2.zero, V(20, 20), Amber); toggle.isOn = false; return toggle;
         }
         static Outline Focus(Component target)
         { var outline = target.gameObject.AddComponent<Outline>(); outline.effectColor = new Color(1f, .72f, .35f, .95f); outline.effectDistance = V(3, -3); outline.enabled = false; return outline; }

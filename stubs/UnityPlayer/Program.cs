@@ -63,7 +63,7 @@ public static class Program
                 Vector2? target = ScreenPointOf(rest);
                 if (target == null && words.Length > 2 && float.TryParse(words[^1], NumberStyles.Float, CultureInfo.InvariantCulture, out float s))
                 { seconds = s; rest = rest.Substring(0, rest.Length - words[^1].Length).Trim(); target = ScreenPointOf(rest); }
-                if (target == null) { Console.WriteLine("nothing active is named " + rest); return true; }
+                if (target == null) { Console.WriteLine("nothing active is named " + line.Substring(words[0].Length).Trim()); return true; }
                 Glide(target.Value, seconds); return true;
             }
             case "down" when words.Length == 1: Mouse.current.leftButton.Press(); Engine.Frame(1f / Fps); return true;
@@ -127,13 +127,13 @@ public static class Program
 
     static string Plain(string text) => Regex.Replace(text ?? "", "<[^>]+>", "").Replace("\n", " / ").Trim();
 
-    /// <summary>Every visible Text of the canvas in hierarchy order: active, enabled and not at zero alpha.</summary>
+    /// <summary>Every visible Text of the canvas in hierarchy order: active, enabled, with a font and not at zero alpha.</summary>
     public static IEnumerable<string> Screen()
     {
         foreach (Canvas canvas in UnityEngine.Object.FindObjectsByType<Canvas>(FindObjectsSortMode.None).Where(c => c.rootCanvas == c))
             foreach (Text text in canvas.GetComponentsInChildren<Text>())
             {
-                if (!text.enabled || text.canvasRenderer.GetInheritedAlpha() < .01f || Plain(text.text).Length == 0) continue;
+                if (!text.enabled || text.font == null || text.canvasRenderer.GetInheritedAlpha() < .01f || Plain(text.text).Length == 0) continue;
                 yield return text.name + ": " + Plain(text.text);
             }
     }

@@ -66,7 +66,7 @@ namespace UnityEngine
             foreach (MonoBehaviour b in Ordered()) if (b.started && b.isActiveAndEnabled) b.Send("Update");
             foreach (MonoBehaviour b in Ordered())
                 foreach (Coroutine c in b.coroutines.ToArray())
-                    if (!c.done && b.IsAlive && b.gameObject.activeInHierarchy && !Step(c)) b.coroutines.Remove(c);
+                    if (!c.done && c.startFrame < Time.frameCount && b.IsAlive && b.gameObject.activeInHierarchy && !Step(c)) b.coroutines.Remove(c);
             foreach (MonoBehaviour b in Ordered()) if (b.started && b.isActiveAndEnabled) b.Send("LateUpdate");
             ParticleSystem.SimulateAll(Time.deltaTime);
             AudioSource.AdvanceAll(Time.unscaledDeltaTime);
@@ -137,7 +137,7 @@ namespace UnityEngine
         static List<GameObject> Subtree(GameObject go, bool activeOnly)
         {
             var list = new List<GameObject>();
-            void Walk(GameObject g) { if (activeOnly && !g.activeSelf) return; list.Add(g); foreach (Transform c in g.transform.children.ToArray()) Walk(c.gameObject); }
+            void Walk(GameObject g) { if (activeOnly && !g.activeSelf && g != go) return; list.Add(g); foreach (Transform c in g.transform.children.ToArray()) Walk(c.gameObject); }
             Walk(go);
             return list;
         }

@@ -147,6 +147,8 @@ namespace UnityEngine
     public sealed class Coroutine
     {
         internal readonly MonoBehaviour owner; internal IEnumerator routine; internal bool done;
+        // A routine runs to its first yield when started; the loop resumes it from the next frame on.
+        internal readonly int startFrame = Time.frameCount;
         internal Coroutine(MonoBehaviour owner, IEnumerator routine) { this.owner = owner; this.routine = routine; }
     }
 

@@ -196,9 +196,14 @@ namespace UnityEngine
         public Rect textureRect => rect;
     }
 
-    /// <summary>No resources ship with the stand-in: every load finds nothing.</summary>
+    public sealed class Font : Object { }
+
+    /// <summary>No resources ship with the stand-in: every load finds nothing. Of the engine's built-in
+    /// resources it has the runtime font.</summary>
     public static class Resources
     {
+        static readonly Font runtimeFont = new Font { name = "LegacyRuntime" };
         public static T Load<T>(string path) where T : Object => null;
+        public static T GetBuiltinResource<T>(string path) where T : Object => path == "LegacyRuntime.ttf" ? runtimeFont as T : null;
     }
 }

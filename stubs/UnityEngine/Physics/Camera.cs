@@ -1,5 +1,6 @@
 // Stand-in for the Unity engine: Camera, its projection between the screen and the world (full-screen viewport). Nothing is drawn.
 using System;
+using System.Linq;
 
 namespace UnityEngine
 {
@@ -14,21 +15,8 @@ namespace UnityEngine
         public int pixelWidth => Screen.width;
         public int pixelHeight => Screen.height;
 
-        // The first enabled camera on an active object, preferring one tagged MainCamera.
-        public static Camera main
-        {
-            get
-            {
-                Camera first = null;
-                foreach (var c in Engine.Live<Camera>())
-                {
-                    if (!c || !c.isActiveAndEnabled) continue;
-                    if (c.tag == "MainCamera") return c;
-                    if (first == null) first = c;
-                }
-                return first;
-            }
-        }
+        // The first enabled camera on an active object tagged MainCamera.
+        public static Camera main => Engine.Live<Camera>().FirstOrDefault(c => c.isActiveAndEnabled && c.tag == "MainCamera");
 
         // Half extents of the view at depth 1 (perspective) or of the orthographic box.
         float HalfHeight => orthographic ? orthographicSize : (float)Math.Tan(fieldOfView * .5f * Mathf.Deg2Rad);

@@ -1,6 +1,7 @@
-// Stand-in for the Unity engine: the EventSystem with the work of Unity's input module (pointer press,
-// release, click and drag over the topmost UI graphic; submit and move from the keyboard to
-// the selected object), the handler interfaces, the event data and ExecuteEvents. Nothing is drawn.
+// Stand-in for the Unity engine: the EventSystem, which runs the input module on its object; the Input
+// System's UI input module (pointer press, release, click and drag over the topmost UI graphic of the
+// canvases with a GraphicRaycaster; submit and move from the keyboard to the selected object); the
+// handler interfaces, the event data and ExecuteEvents. Nothing is drawn.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -106,25 +107,31 @@ namespace UnityEngine.EventSystems
         public virtual bool IsActive() => isActiveAndEnabled;
     }
 
+    /// <summary>The EventSystem on the same object calls Process once a frame while the module is enabled.</summary>
+    public abstract class BaseInputModule : UIBehaviour
+    {
+        protected EventSystem eventSystem => GetComponent<EventSystem>();
+        public abstract void Process();
+    }
+
     public class EventSystem : UIBehaviour
     {
         static EventSystem s_Current;
         public static EventSystem current { get => s_Current ? s_Current : null; set => s_Current = value; }
 
         GameObject selected;
-        PointerEventData pointer;
-        GameObject upTarget;
         public bool sendNavigationEvents { get; set; } = true;
         public GameObject currentSelectedGameObject => selected;
+        BaseInputModule Module => GetComponents<BaseInputModule>().FirstOrDefault(m => m.isActiveAndEnabled);
 
         protected override void OnEnable() { base.OnEnable(); if (current == null) current = this; }
-        protected override void OnDisable() { if (s_Current == this) s_Current = null; pointer = null; upTarget = null; base.OnDisable(); }
+        protected override void OnDisable() { if (s_Current == this) s_Current = null; base.OnDisable(); }
 
         public void SetSelectedGameObject(GameObject selection) => selected = selection;
 
-        public bool IsPointerOverGameObject() => Mouse.current != null && Raycast(Mouse.current.position.ReadValue()) != null;
+        public bool IsPointerOverGameObject() => Module != null && Mouse.current != null && Raycast(Mouse.current.position.ReadValue()) != null;
 
-        // The topmost raycast target under a screen point: root canvases by sortingOrder, each drawn
+        // The topmost raycast target under a screen point: root canvases with a GraphicRaycaster by sortingOrder, each drawn
         // depth first, so the last hit is on top. As Unity's input module, the UI is raycast once per
         // frame for a pointer position: later asks in the same frame at the same point get that answer.
         static int castFrame = -1; static Vector2 castPoint; static Graphic castHit;
@@ -138,7 +145,8 @@ namespace UnityEngine.EventSystems
         static Graphic Cast(Vector2 screenPoint)
         {
             Graphic top = null;
-            foreach (Canvas canvas in Engine.Live<Canvas>().Where(c => c.isActiveAndEnabled && c.isRootCanvas).OrderBy(c => c.sortingOrder))
+            foreach (Canvas canvas in Engine.Live<Canvas>().Where(c => c.isActiveAndEnabled && c.isRootCanvas
+                && c.GetComponents<GraphicRaycaster>().Any(g => g.isActiveAndEnabled)).OrderBy(c => c.sortingOrder))
             {
                 Camera cam = canvas.renderMode == RenderMode.ScreenSpaceOverlay ? null : canvas.worldCamera;
                 Ray ray = cam != null ? cam.ScreenPointToRay(screenPoint) : new Ray(new Vector3(screenPoint.x, screenPoint.y, -100f), Vector3.forward);
@@ -198,20 +206,42 @@ namespace UnityEngine.EventSystems
             return true;
         }
 
-        protected virtual void Update()
+        protected virtual void Update() { if (current == this) Module?.Process(); }
+    }
+}
+
+namespace UnityEngine.UI
+{
+    /// <summary>Lets the EventSystem raycast the graphics of the canvas it sits on.</summary>
+    public class GraphicRaycaster : EventSystems.UIBehaviour { }
+}
+
+namespace UnityEngine.InputSystem.UI
+{
+    using UnityEngine.EventSystems;
+
+    /// <summary>Sends the keyboard's moves and submits to the selected object and the mouse's left button to the UI under it.</summary>
+    public class InputSystemUIInputModule : BaseInputModule
+    {
+        PointerEventData pointer;
+        GameObject upTarget;
+
+        protected override void OnDisable() { pointer = null; upTarget = null; base.OnDisable(); }
+
+        public override void Process()
         {
-            if (current != this) return;
+            EventSystem system = eventSystem; GameObject selected = system.currentSelectedGameObject;
             Keyboard keys = Keyboard.current;
-            if (sendNavigationEvents && keys != null && selected != null)
+            if (system.sendNavigationEvents && keys != null && selected != null)
             {
-                var axis = new AxisEventData(this);
+                var axis = new AxisEventData(system);
                 if (keys.leftArrowKey.wasPressedThisFrame) { axis.moveDir = MoveDirection.Left; axis.moveVector = Vector2.left; }
                 else if (keys.rightArrowKey.wasPressedThisFrame) { axis.moveDir = MoveDirection.Right; axis.moveVector = Vector2.right; }
                 else if (keys.upArrowKey.wasPressedThisFrame) { axis.moveDir = MoveDirection.Up; axis.moveVector = Vector2.up; }
                 else if (keys.downArrowKey.wasPressedThisFrame) { axis.moveDir = MoveDirection.Down; axis.moveVector = Vector2.down; }
                 if (axis.moveDir != MoveDirection.None) ExecuteEvents.Execute(selected, axis, ExecuteEvents.moveHandler);
                 if (!axis.used && keys.enterKey.wasPressedThisFrame && selected != null)
-                    ExecuteEvents.Execute(selected, new BaseEventData(this), ExecuteEvents.submitHandler);
+                    ExecuteEvents.Execute(selected, new BaseEventData(system), ExecuteEvents.submitHandler);
             }
             ProcessPointer();
         }
@@ -221,11 +251,11 @@ namespace UnityEngine.EventSystems
             Mouse mouse = Mouse.current;
             if (mouse == null) return;
             Vector2 position = mouse.position.ReadValue();
-            PointerEventData e = pointer ??= new PointerEventData(this) { position = position };
+            PointerEventData e = pointer ??= new PointerEventData(eventSystem) { position = position };
             e.Reset();
             e.button = PointerEventData.InputButton.Left;
             e.delta = position - e.position; e.position = position;
-            Graphic hit = Raycast(position);
+            Graphic hit = EventSystem.Raycast(position);
             GameObject over = hit ? hit.gameObject : null;
             if (mouse.leftButton.wasPressedThisFrame) Press(e, over);
             if (mouse.leftButton.wasReleasedThisFrame) Release(e, over);
@@ -239,7 +269,7 @@ namespace UnityEngine.EventSystems
             // A press away from the selected object's hierarchy drops the selection; a Selectable pressed
             // selects itself in its OnPointerDown.
             Selectable pressed = over ? over.GetComponentInParent<Selectable>() : null;
-            if ((pressed ? pressed.gameObject : null) != selected) SetSelectedGameObject(null);
+            if ((pressed ? pressed.gameObject : null) != eventSystem.currentSelectedGameObject) eventSystem.SetSelectedGameObject(null);
             GameObject click = ExecuteEvents.GetEventHandler<IPointerClickHandler>(over);
             ExecuteEvents.ExecuteHierarchy(over, e, ExecuteEvents.pointerDownHandler);
             e.pointerClick = click;
@@ -255,6 +285,5 @@ namespace UnityEngine.EventSystems
                 ExecuteEvents.Execute(e.pointerClick, e, ExecuteEvents.pointerClickHandler);
             e.eligibleForClick = false; e.pointerDrag = null; upTarget = null;
         }
-
     }
 }

@@ -75,6 +75,7 @@ namespace UnityEngine.UI
     public class Text : MaskableGraphic
     {
         static readonly Regex RichTag = new Regex(@"</?(b|i|size|color|material|quad)(=[^>]*)?>");
+        [SerializeField] Font m_Font;
         [SerializeField] string m_Text = "";
         [SerializeField] int m_FontSize = 14;
         [SerializeField] TextAnchor m_Alignment;
@@ -83,6 +84,7 @@ namespace UnityEngine.UI
         [SerializeField] VerticalWrapMode m_VerticalOverflow;
         [SerializeField] float m_LineSpacing = 1f;
 
+        public Font font { get => m_Font; set => Change(ref m_Font, value); }
         public virtual string text { get => m_Text; set => Change(ref m_Text, value ?? ""); }
         public int fontSize { get => m_FontSize; set => Change(ref m_FontSize, value); }
         public TextAnchor alignment { get => m_Alignment; set => Change(ref m_Alignment, value); }
@@ -91,11 +93,13 @@ namespace UnityEngine.UI
         public VerticalWrapMode verticalOverflow { get => m_VerticalOverflow; set => Change(ref m_VerticalOverflow, value); }
         public float lineSpacing { get => m_LineSpacing; set => Change(ref m_LineSpacing, value); }
 
-        // A plain monospace layout: each character advances half the font size, lines are fontSize *
-        // lineSpacing apart, words wrap at the rect's width, and one quad goes to each visible character.
+        // No mesh without a font, else a plain monospace layout: each character advances half the font size,
+        // lines are fontSize * lineSpacing apart, words wrap at the rect's width, and one quad goes to each
+        // visible character.
         protected override void OnPopulateMesh(VertexHelper vh)
         {
             vh.Clear();
+            if (font == null) return;
             Rect r = GetPixelAdjustedRect();
             float size = Mathf.Max(1, fontSize), advance = size * .5f, line = size * lineSpacing;
             List<string> lines = Lines(supportRichText ? RichTag.Replace(text, "") : text,

@@ -113,9 +113,11 @@ namespace UnityEngine.UI
         [Serializable] public class SliderEvent : UnityEvent<float> { }
         [SerializeField] float m_MinValue, m_MaxValue = 1f, m_Value;
         [SerializeField] SliderEvent m_OnValueChanged = new SliderEvent();
+        [SerializeField] RectTransform m_FillRect;
 
-        public float minValue { get => m_MinValue; set { if (m_MinValue == value) return; m_MinValue = value; Set(m_Value); } }
-        public float maxValue { get => m_MaxValue; set { if (m_MaxValue == value) return; m_MaxValue = value; Set(m_Value); } }
+        public RectTransform fillRect { get => m_FillRect; set { m_FillRect = value; UpdateVisuals(); } }
+        public float minValue { get => m_MinValue; set { if (m_MinValue == value) return; m_MinValue = value; Set(m_Value); UpdateVisuals(); } }
+        public float maxValue { get => m_MaxValue; set { if (m_MaxValue == value) return; m_MaxValue = value; Set(m_Value); UpdateVisuals(); } }
         public virtual float value { get => m_Value; set => Set(value); }
         public float normalizedValue
         {
@@ -131,17 +133,21 @@ namespace UnityEngine.UI
             float next = Mathf.Clamp(input, minValue, maxValue);
             if (m_Value == next) return;
             m_Value = next;
+            UpdateVisuals();
             if (sendCallback) m_OnValueChanged.Invoke(next);
         }
 
-        protected override void OnEnable() { base.OnEnable(); Set(m_Value, false); }
+        protected override void OnEnable() { base.OnEnable(); Set(m_Value, false); UpdateVisuals(); }
+
+        // The fill spans its parent from the left edge to the value.
+        void UpdateVisuals() { if (m_FillRect) { m_FillRect.anchorMin = Vector2.zero; m_FillRect.anchorMax = new Vector2(normalizedValue, 1f); } }
 
         bool MayDrag(PointerEventData e) => IsActive() && IsInteractable() && e.button == PointerEventData.InputButton.Left;
 
-        // The value under the pointer: its x as a fraction of the slider's rect.
+        // The value under the pointer: its x as a fraction of the fill's parent rect; none without a fill.
         void UpdateDrag(PointerEventData e)
         {
-            RectTransform area = transform as RectTransform;
+            RectTransform area = m_FillRect ? m_FillRect.parent as RectTransform : null;
             if (area == null || area.rect.width <= 0f) return;
             if (!RectTransformUtility.ScreenPointToLocalPointInRectangle(area, e.position, null, out Vector2 local)) return;
             normalizedValue = Mathf.Clamp01((local.x - area.rect.x) / area.rect.width);
