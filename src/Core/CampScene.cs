@@ -171,7 +171,7 @@ namespace ElraNix.Core
             var music = Node("Music", r, Vector3.zero).AddComponent<BackgroundMusic>();
             music.Configure(new[] { Silence("Night theme 1", 30), Silence("Night theme 2", 30), Silence("Night theme 3", 30) }, .6f);
             var marker = Node("Tutorial marker", r, Vector3.zero).AddComponent<LineRenderer>();
-            marker.positionCount = 49; marker.useWorldSpace = true; marker.loop = false; marker.startWidth = marker.endWidth = .06f; marker.material = Mat(Amber);
+            marker.positionCount = 49; marker.useWorldSpace = true; marker.startWidth = marker.endWidth = .06f; marker.material = Mat(Amber);
             marker.gameObject.SetActive(false);
 
             // One screen-space canvas: the HUD, its cards, the ending and the menu on top.

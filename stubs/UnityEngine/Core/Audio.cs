@@ -36,10 +36,11 @@ namespace UnityEngine
 
     public sealed class AudioListener : Behaviour
     {
-        public static bool pause { get; set; }
+        /// <summary>Nothing in the game pauses the listener.</summary>
+        public static bool pause { get; }
     }
 
-    /// <summary>Plays for the clip's length at its pitch, unless it loops; listener pause holds the playhead.</summary>
+    /// <summary>Plays for the clip's length at its pitch, unless it loops.</summary>
     public sealed class AudioSource : Behaviour
     {
         bool playing, paused;
@@ -51,7 +52,6 @@ namespace UnityEngine
         public float pitch { get; set; } = 1f;
         public float spatialBlend { get; set; }
         public int priority { get; set; } = 128;
-        public bool ignoreListenerPause { get; set; }
         public float time { get; set; }
         public bool isPlaying => playing && !paused;
 
@@ -68,7 +68,7 @@ namespace UnityEngine
         {
             foreach (AudioSource source in Engine.Live<AudioSource>())
             {
-                if (!source.isPlaying || (AudioListener.pause && !source.ignoreListenerPause)) continue;
+                if (!source.isPlaying) continue;
                 source.time += dt * Mathf.Abs(source.pitch);
                 if (!source.clip) { source.Stop(); continue; }
                 if (source.time >= source.clip.length)

@@ -84,9 +84,6 @@ namespace UnityEngine
             foreach (MonoBehaviour b in Ordered()) if (b.IsAlive && b.gameObject.activeInHierarchy) b.Send("OnApplicationQuit");
             PlayerPrefs.Save();
         }
-        /// <summary>Sends OnApplicationFocus and OnApplicationPause to every active script.</summary>
-        public static void SendApplicationFocus(bool focus) { foreach (MonoBehaviour b in Ordered()) if (b.isActiveAndEnabled) b.Send("OnApplicationFocus", focus); }
-        public static void SendApplicationPause(bool paused) { foreach (MonoBehaviour b in Ordered()) if (b.isActiveAndEnabled) b.Send("OnApplicationPause", paused); }
 
         /// <summary>Destroys every object and resets the clock, the input devices and the quit flag.</summary>
         public static void UnloadAll()
@@ -94,7 +91,7 @@ namespace UnityEngine
             foreach (Transform root in Roots.ToArray()) if (root) DestroyGameObject(root.gameObject);
             foreach (GameObject go in gameObjects.ToArray()) if (go) DestroyGameObject(go);
             gameObjects.Clear(); components.Clear(); behaviours.Clear(); pendingDestroy.Clear(); Roots.Clear(); orderDirty = true;
-            Time.Reset(); Screen.fullScreen = true; InputSystem.InputSystem.ResetDevices(); AudioListener.pause = false; PlayerPrefs.Reload();
+            Time.Reset(); Screen.fullScreen = true; InputSystem.InputSystem.ResetDevices(); PlayerPrefs.Reload();
             QuitRequested = quitSent = false;
         }
 

@@ -146,10 +146,10 @@ namespace UnityEngine
 
     public sealed class Coroutine
     {
-        internal readonly MonoBehaviour owner; internal IEnumerator routine; internal bool done;
+        internal IEnumerator routine; internal bool done;
         // A routine runs to its first yield when started; the loop resumes it from the next frame on.
         internal readonly int startFrame = Time.frameCount;
-        internal Coroutine(MonoBehaviour owner, IEnumerator routine) { this.owner = owner; this.routine = routine; }
+        internal Coroutine(IEnumerator routine) { this.routine = routine; }
     }
 
     public class MonoBehaviour : Behaviour
@@ -160,7 +160,7 @@ namespace UnityEngine
 
         public Coroutine StartCoroutine(IEnumerator routine)
         {
-            var coroutine = new Coroutine(this, routine);
+            var coroutine = new Coroutine(routine);
             if (Engine.Step(coroutine)) coroutines.Add(coroutine);
             return coroutine;
         }

@@ -140,7 +140,6 @@ namespace UnityEngine
 
     public static class Debug
     {
-        public static void LogError(object message) => Console.Error.WriteLine("Error: " + message);
         public static void LogException(Exception error) => Console.Error.WriteLine("Exception: " + error);
     }
 }

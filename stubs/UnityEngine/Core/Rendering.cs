@@ -21,11 +21,10 @@ namespace UnityEngine
         internal static string NameOf(int id) => names.TryGetValue(id, out var n) ? n : "#" + id;
     }
 
-    /// <summary>Named colours and floats, as a shader's properties; new materials are lit white.</summary>
+    /// <summary>Named colours, as a shader's properties; new materials are lit white.</summary>
     public sealed class Material : Object
     {
         readonly Dictionary<string, Color> colors = new Dictionary<string, Color>();
-        readonly Dictionary<string, float> floats = new Dictionary<string, float>();
         readonly HashSet<string> keywords = new HashSet<string>();
         public Shader shader { get; set; }
         public Material(Shader shader) { this.shader = shader; name = shader ? shader.name : ""; colors["_BaseColor"] = colors["_Color"] = Color.white; colors["_EmissionColor"] = Color.black; }
@@ -33,7 +32,6 @@ namespace UnityEngine
         {
             shader = source.shader; name = source.name;
             foreach (var p in source.colors) colors[p.Key] = p.Value;
-            foreach (var p in source.floats) floats[p.Key] = p.Value;
             keywords.UnionWith(source.keywords);
         }
         public Color GetColor(string property) => colors.TryGetValue(property, out var c) ? c : Color.clear;
@@ -47,15 +45,13 @@ namespace UnityEngine
     public sealed class MaterialPropertyBlock
     {
         internal readonly Dictionary<string, Color> colors = new Dictionary<string, Color>();
-        internal readonly Dictionary<string, float> floats = new Dictionary<string, float>();
-        public void Clear() { colors.Clear(); floats.Clear(); }
+        public void Clear() => colors.Clear();
         public void SetColor(string property, Color value) => colors[property] = value;
         internal void CopyFrom(MaterialPropertyBlock other)
         {
             Clear();
             if (other == null) return;
             foreach (var p in other.colors) colors[p.Key] = p.Value;
-            foreach (var p in other.floats) floats[p.Key] = p.Value;
         }
     }
 
@@ -93,27 +89,29 @@ namespace UnityEngine
     public sealed class LineRenderer : Renderer
     {
         Vector3[] points = new Vector3[0];
-        public int positionCount { get => points.Length; set => Array.Resize(ref points, Math.Max(0, value)); }
+        public int positionCount { set => Array.Resize(ref points, Math.Max(0, value)); }
         public void SetPosition(int index, Vector3 position) => points[index] = position;
-        public float startWidth { get; set; } = 1f;
-        public float endWidth { get; set; } = 1f;
-        public bool useWorldSpace { get; set; } = true;
-        public bool loop { get; set; }
+        // Nothing draws the line: its widths and space are not kept.
+        public float startWidth { set { } }
+        public float endWidth { set { } }
+        public bool useWorldSpace { set { } }
     }
 
     public enum LightType { Directional, Point }
     public sealed class Light : Behaviour
     {
-        public LightType type { get; set; } = LightType.Point;
-        public Color color { get; set; } = Color.white;
+        // Only the intensity is read back; nothing lights the scene.
+        public LightType type { set { } }
+        public Color color { set { } }
         public float intensity { get; set; } = 1f;
-        public float range { get; set; } = 10f;
+        public float range { set { } }
     }
 
+    /// <summary>Nothing is drawn: the scene's ambient light and fog are not kept.</summary>
     public static class RenderSettings
     {
-        public static Color ambientLight { get; set; } = Color.gray;
-        public static Color fogColor { get; set; } = Color.gray;
+        public static Color ambientLight { set { } }
+        public static Color fogColor { set { } }
     }
 
     public enum ParticleSystemStopBehavior { StopEmittingAndClear, StopEmitting }
@@ -139,7 +137,7 @@ namespace UnityEngine
         }
         public void Clear(bool withChildren = true) => lifetimes.Clear();
         public void Emit(int count) { for (int i = 0; i < count; i++) Add(startLifetime); }
-        public void Emit(EmitParams parameters, int count) { for (int i = 0; i < count; i++) Add(parameters.lifetimeSet ? parameters.startLifetime : startLifetime); }
+        public void Emit(EmitParams parameters, int count) { for (int i = 0; i < count; i++) Add(parameters.lifetimeSet ? parameters.lifetime : startLifetime); }
         void Add(float lifetime) { if (lifetimes.Count < maxParticles) lifetimes.Add(lifetime); }
 
         internal static void SimulateAll(float dt)
@@ -158,12 +156,13 @@ namespace UnityEngine
 
         public struct EmitParams
         {
+            // Only the lifetime counts: nothing moves or draws the particles.
             internal float lifetime; internal bool lifetimeSet;
-            public Vector3 position { get; set; }
-            public Vector3 velocity { get; set; }
-            public float startSize { get; set; }
-            public float startLifetime { get => lifetime; set { lifetime = value; lifetimeSet = true; } }
-            public Color startColor { get; set; }
+            public Vector3 position { set { } }
+            public Vector3 velocity { set { } }
+            public float startSize { set { } }
+            public float startLifetime { set { lifetime = value; lifetimeSet = true; } }
+            public Color startColor { set { } }
         }
         public struct MinMaxCurve
         {
@@ -191,9 +190,7 @@ namespace UnityEngine
     }
     public sealed class Sprite : Object
     {
-        public Texture2D texture { get; private set; }
-        public Rect rect { get; private set; }
-        public Rect textureRect => rect;
+        public Texture2D texture { get; }
     }
 
     public sealed class Font : Object { }

@@ -115,15 +115,7 @@ namespace UnityEngine
         public Vector2 anchoredPosition, sizeDelta = new Vector2(100f, 100f);
         float depth;
 
-        internal override bool IsScreenRoot
-        {
-            get
-            {
-                if (parent is RectTransform) return false;
-                Canvas canvas = GetComponent<Canvas>();
-                return canvas != null && canvas.renderMode != RenderMode.WorldSpace;
-            }
-        }
+        internal override bool IsScreenRoot => !(parent is RectTransform) && GetComponent<Canvas>() != null;
         Rect ParentRect => parent is RectTransform p ? p.rect : new Rect(0, 0, 0, 0);
 
         /// <summary>The rect in local space: the anchors' share of the parent plus sizeDelta, around the pivot.</summary>

@@ -30,16 +30,14 @@ namespace UnityEngine.InputSystem.Controls
 
 namespace UnityEngine.InputSystem
 {
-    public enum Key { Space, Enter, Escape, LeftArrow, RightArrow, UpArrow, DownArrow }
+    public enum Key { Enter, Escape, LeftArrow, RightArrow, UpArrow, DownArrow }
 
     public sealed class Mouse
     {
         public static Mouse current { get; } = new Mouse();
         public Vector2Control position { get; } = new Vector2Control();
         public ButtonControl leftButton { get; } = new ButtonControl("leftButton");
-        public ButtonControl rightButton { get; } = new ButtonControl("rightButton");
-        public ButtonControl middleButton { get; } = new ButtonControl("middleButton");
-        internal void Reset() { leftButton.Reset(); rightButton.Reset(); middleButton.Reset(); position.Set(Vector2.zero); }
+        internal void Reset() { leftButton.Reset(); position.Set(Vector2.zero); }
     }
 
     public sealed class Keyboard
@@ -47,18 +45,17 @@ namespace UnityEngine.InputSystem
         public static Keyboard current { get; } = new Keyboard();
         public ButtonControl escapeKey { get; } = new ButtonControl("escape");
         public ButtonControl enterKey { get; } = new ButtonControl("enter");
-        public ButtonControl spaceKey { get; } = new ButtonControl("space");
         public ButtonControl leftArrowKey { get; } = new ButtonControl("leftArrow");
         public ButtonControl rightArrowKey { get; } = new ButtonControl("rightArrow");
         public ButtonControl upArrowKey { get; } = new ButtonControl("upArrow");
         public ButtonControl downArrowKey { get; } = new ButtonControl("downArrow");
         public ButtonControl this[Key key] => key switch
         {
-            Key.Escape => escapeKey, Key.Enter => enterKey, Key.Space => spaceKey, Key.LeftArrow => leftArrowKey,
+            Key.Escape => escapeKey, Key.Enter => enterKey, Key.LeftArrow => leftArrowKey,
             Key.RightArrow => rightArrowKey, Key.UpArrow => upArrowKey, Key.DownArrow => downArrowKey,
             _ => throw new System.ArgumentOutOfRangeException(nameof(key))
         };
-        internal ButtonControl[] allKeys => new[] { escapeKey, enterKey, spaceKey, leftArrowKey, rightArrowKey, upArrowKey, downArrowKey };
+        internal ButtonControl[] allKeys => new[] { escapeKey, enterKey, leftArrowKey, rightArrowKey, upArrowKey, downArrowKey };
         internal void Reset() { foreach (var key in allKeys) key.Reset(); }
     }
 }

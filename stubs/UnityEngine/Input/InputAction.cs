@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: Input System actions bound to a control path such as "<Keyboard>/escape",
+// Stand-in for the Unity engine: Input System actions bound to the control path "<Keyboard>/escape",
 // and the frame start that fires them. Nothing is drawn.
 using System;
 using System.Collections.Generic;
@@ -6,21 +6,15 @@ using UnityEngine.InputSystem.Controls;
 
 namespace UnityEngine.InputSystem
 {
-    public enum InputActionType { Value, Button, PassThrough }
+    public enum InputActionType { Value, Button }
 
     public sealed class InputAction : IDisposable
     {
         readonly ButtonControl control;
-        public string name { get; }
-        public InputActionType type { get; }
         public bool enabled { get; internal set; }
         public event Action<CallbackContext> performed;
 
-        public InputAction(string name = null, InputActionType type = default, string binding = null, string interactions = null,
-            string processors = null, string expectedControlType = null)
-        {
-            this.name = name; this.type = type; control = Resolve(binding);
-        }
+        public InputAction(string name = null, InputActionType type = default, string binding = null) { control = Resolve(binding); }
 
         public void Enable() { if (enabled) return; enabled = true; InputSystem.enabledActions.Add(this); }
         public void Disable() { if (!enabled) return; enabled = false; InputSystem.enabledActions.Remove(this); }
@@ -28,34 +22,14 @@ namespace UnityEngine.InputSystem
 
         internal void Fire()
         {
-            if (control == null || !(control.wasPressedThisFrame || type == InputActionType.PassThrough && control.wasReleasedThisFrame)) return;
-            try { performed?.Invoke(new CallbackContext(this, control)); } catch (Exception error) { Debug.LogException(error); }
+            if (control == null || !control.wasPressedThisFrame) return;
+            try { performed?.Invoke(new CallbackContext()); } catch (Exception error) { Debug.LogException(error); }
         }
 
-        // "<Device>/control": the keyboard's and the mouse's buttons of the stand-in; any other path binds nothing.
-        static ButtonControl Resolve(string path)
-        {
-            if (string.IsNullOrEmpty(path) || path.IndexOf('/') < 0) return null;
-            string device = path.Substring(0, path.IndexOf('/')).Trim('<', '>', ' ').ToLowerInvariant();
-            string part = path.Substring(path.IndexOf('/') + 1).Trim().ToLowerInvariant();
-            Keyboard k = Keyboard.current; Mouse m = Mouse.current;
-            if (device == "keyboard")
-                return part switch
-                {
-                    "escape" => k.escapeKey, "enter" or "return" => k.enterKey, "space" => k.spaceKey, "leftarrow" => k.leftArrowKey,
-                    "rightarrow" => k.rightArrowKey, "uparrow" => k.upArrowKey, "downarrow" => k.downArrowKey, _ => null
-                };
-            if (device == "mouse" || device == "pointer")
-                return part switch { "leftbutton" or "press" => m.leftButton, "rightbutton" => m.rightButton, "middlebutton" => m.middleButton, _ => null };
-            return null;
-        }
+        // The one control path that the game binds; any other binds nothing.
+        static ButtonControl Resolve(string path) => string.Equals(path, "<Keyboard>/escape", StringComparison.OrdinalIgnoreCase) ? Keyboard.current.escapeKey : null;
 
-        public readonly struct CallbackContext
-        {
-            readonly ButtonControl control;
-            internal CallbackContext(InputAction action, ButtonControl control) { this.action = action; this.control = control; }
-            public InputAction action { get; }
-        }
+        public readonly struct CallbackContext { }
     }
 
     public static class InputSystem

@@ -9,19 +9,15 @@ namespace UnityEngine
     public struct RaycastHit
     {
         internal Collider hitCollider;
-        public Vector3 point { get; set; }
-        public Vector3 normal { get; set; }
         public float distance { get; set; }
         public Collider collider => hitCollider;
     }
 
     public struct ContactPoint
     {
-        internal ContactPoint(Vector3 point, Vector3 normal, Collider self, Collider other) { this.point = point; this.normal = normal; thisCollider = self; otherCollider = other; }
+        internal ContactPoint(Vector3 point, Collider self) { this.point = point; thisCollider = self; }
         public Vector3 point { get; }
-        public Vector3 normal { get; }
         public Collider thisCollider { get; }
-        public Collider otherCollider { get; }
     }
 
     public class Collision
@@ -72,8 +68,8 @@ namespace UnityEngine
             hit = default;
             if (direction.sqrMagnitude < 1e-20f || maxDistance < 0 || float.IsNaN(maxDistance)) return false;
             Vector3 d = direction / direction.magnitude;
-            if (!c.WorldShape().Raycast(origin, d, maxDistance, out float t, out Vector3 n)) return false;
-            hit = new RaycastHit { hitCollider = c, point = origin + d * t, normal = n, distance = t };
+            if (!c.WorldShape().Raycast(origin, d, maxDistance, out float t)) return false;
+            hit = new RaycastHit { hitCollider = c, distance = t };
             return true;
         }
 
@@ -169,11 +165,11 @@ namespace UnityEngine
             }
             foreach (var (self, other, a, b) in events)
             {
-                PhysicsShape.Contact(a, b, out Vector3 point, out Vector3 normal);
+                Vector3 point = PhysicsShape.Contact(a, b);
                 Rigidbody body = self.body, otherBody = other.body;
                 Vector3 mine = body.GetPointVelocity(point), theirs = otherBody ? otherBody.GetPointVelocity(point) : Vector3.zero;
-                Deliver(self.collider, body, new Collision(other.collider, otherBody, theirs - mine, new ContactPoint(point, normal, self.collider, other.collider)));
-                Deliver(other.collider, otherBody, new Collision(self.collider, body, mine - theirs, new ContactPoint(point, -normal, other.collider, self.collider)));
+                Deliver(self.collider, body, new Collision(other.collider, otherBody, theirs - mine, new ContactPoint(point, self.collider)));
+                Deliver(other.collider, otherBody, new Collision(self.collider, body, mine - theirs, new ContactPoint(point, other.collider)));
             }
             foreach (var (target, collision) in deliveries)
             {

@@ -57,37 +57,13 @@ namespace UnityEngine
         }
         float Distance2(Vector3 p) => (p - Closest(p)).sqrMagnitude;
 
-        // Unit normal of the surface facing p: from the shape toward p.
-        public Vector3 NormalToward(Vector3 p)
+        // Ray from outside the shape (origin o, unit direction d): entry distance.
+        public bool Raycast(Vector3 o, Vector3 d, float max, out float t)
         {
+            t = 0;
             if (box)
             {
-                Vector3 d = p - c, q = p - Closest(p);
-                if (q.sqrMagnitude > 1e-12f) return q.normalized;
-                int best = 0; float least = float.PositiveInfinity, side = 1;
-                for (int i = 0; i < 3; i++)
-                {
-                    float l = Vector3.Dot(d, Axis(i)), depth = Half(i) - Math.Abs(l);
-                    if (depth < least) { least = depth; best = i; side = l < 0 ? -1 : 1; }
-                }
-                return Axis(best) * side;
-            }
-            Vector3 v = p - SegmentClosest(a, b, p);
-            if (v.sqrMagnitude > 1e-12f) return v.normalized;
-            Vector3 axis = b - a;
-            if (axis.sqrMagnitude < 1e-12f) return Vector3.up;
-            Vector3 side2 = Vector3.Cross(axis, Vector3.up);
-            if (side2.sqrMagnitude < 1e-12f) side2 = Vector3.Cross(axis, Vector3.right);
-            return side2.normalized;
-        }
-
-        // Ray from outside the shape (origin o, unit direction d): entry distance and surface normal.
-        public bool Raycast(Vector3 o, Vector3 d, float max, out float t, out Vector3 n)
-        {
-            t = 0; n = Vector3.zero;
-            if (box)
-            {
-                Vector3 rel = o - c; float tmin = float.NegativeInfinity, tmax = float.PositiveInfinity; int axis = -1; float sign = 0;
+                Vector3 rel = o - c; float tmin = float.NegativeInfinity, tmax = float.PositiveInfinity; int axis = -1;
                 bool inside = true;
                 for (int i = 0; i < 3; i++)
                 {
@@ -96,12 +72,12 @@ namespace UnityEngine
                     if (Math.Abs(dl) < 1e-9f) { if (Math.Abs(ol) > h) return false; continue; }
                     float t1 = (-h - ol) / dl, t2 = (h - ol) / dl;
                     if (t1 > t2) (t1, t2) = (t2, t1);
-                    if (t1 > tmin) { tmin = t1; axis = i; sign = dl > 0 ? -1 : 1; }
+                    if (t1 > tmin) { tmin = t1; axis = i; }
                     if (t2 < tmax) tmax = t2;
                     if (tmin > tmax || tmax < 0) return false;
                 }
                 if (inside || axis < 0 || tmin < 0 || tmin > max) return false;
-                t = tmin; n = Axis(axis) * sign; return true;
+                t = tmin; return true;
             }
             if (Distance2(o) <= 0) return false; // origin inside: Unity reports no hit
             float best = float.PositiveInfinity;
@@ -123,7 +99,7 @@ namespace UnityEngine
                 }
             }
             if (float.IsPositiveInfinity(best) || best > max) return false;
-            t = best; n = NormalToward(o + d * t);
+            t = best;
             return true;
         }
         static void SphereCast(Vector3 o, Vector3 d, Vector3 centre, float radius, ref float best)
@@ -202,8 +178,8 @@ namespace UnityEngine
         }
 
         // A point in the overlap of two overlapping convex shapes, by alternating projections starting
-        // from this shape's centre; the normal points from the other shape toward this one.
-        public static void Contact(in PhysicsShape self, in PhysicsShape other, out Vector3 point, out Vector3 normal)
+        // from this shape's centre.
+        public static Vector3 Contact(in PhysicsShape self, in PhysicsShape other)
         {
             Vector3 x = self.c, y = other.Closest(x);
             for (int i = 0; i < 32; i++)
@@ -212,8 +188,7 @@ namespace UnityEngine
                 if ((x2 - y).sqrMagnitude < 1e-10f) break;
                 x = x2; y = other.Closest(x);
             }
-            point = y;
-            normal = other.NormalToward(self.c);
+            return y;
         }
     }
 }

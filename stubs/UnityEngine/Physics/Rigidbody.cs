@@ -4,7 +4,7 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum ForceMode { Force = 0, Acceleration = 5, Impulse = 1, VelocityChange = 2 }
+    public enum ForceMode { Force = 0, Impulse = 1 }
 
     [Flags]
     public enum RigidbodyConstraints
@@ -16,10 +16,9 @@ namespace UnityEngine
     public class Rigidbody : Component
     {
         float massValue = 1;
-        Vector3 force, acceleration, torque, angularAcceleration;
-        Vector3? customCenter, customInertia, pendingPosition;
+        Vector3 force, torque;
+        Vector3? pendingPosition;
         Quaternion? pendingRotation;
-        bool sleeping;
         Vector3 velocity, spin;
 
         public float mass { get => massValue; set => massValue = Math.Max(1e-7f, value); }
@@ -31,12 +30,12 @@ namespace UnityEngine
 
         public Vector3 position { get => transform.position; set { transform.position = value; pendingPosition = null; } }
         public Quaternion rotation { get => transform.rotation; set { transform.rotation = value; pendingRotation = null; } }
-        public Vector3 linearVelocity { get => velocity; set { velocity = value; sleeping = false; } }
-        public Vector3 angularVelocity { get => spin; set { spin = value; sleeping = false; } }
+        public Vector3 linearVelocity { get => velocity; set => velocity = value; }
+        public Vector3 angularVelocity { get => spin; set => spin = value; }
 
-        public Vector3 centerOfMass { get { if (customCenter.HasValue) return customCenter.Value; MassFrame(out Vector3 c, out _); return c; } set => customCenter = value; }
+        public Vector3 centerOfMass { get { MassFrame(out Vector3 c, out _); return c; } }
         public Vector3 worldCenterOfMass => transform.position + transform.rotation * centerOfMass;
-        public Vector3 inertiaTensor { get { if (customInertia.HasValue) return customInertia.Value; MassFrame(out _, out Vector3 i); return i; } set => customInertia = value; }
+        public Vector3 inertiaTensor { get { MassFrame(out _, out Vector3 i); return i; } }
 
         // Enabled, non-trigger colliders on active objects of this body's hierarchy that belong to this body.
         internal List<Collider> AttachedColliders()
@@ -74,27 +73,13 @@ namespace UnityEngine
         public void AddForce(Vector3 f, ForceMode mode = ForceMode.Force)
         {
             if (isKinematic) return;
-            sleeping = false;
-            switch (mode)
-            {
-                case ForceMode.Force: force += f; break;
-                case ForceMode.Acceleration: acceleration += f; break;
-                case ForceMode.Impulse: velocity += f / massValue; break;
-                case ForceMode.VelocityChange: velocity += f; break;
-            }
+            if (mode == ForceMode.Force) force += f; else velocity += f / massValue;
         }
 
         public void AddTorque(Vector3 t, ForceMode mode = ForceMode.Force)
         {
             if (isKinematic) return;
-            sleeping = false;
-            switch (mode)
-            {
-                case ForceMode.Force: torque += t; break;
-                case ForceMode.Acceleration: angularAcceleration += t; break;
-                case ForceMode.Impulse: spin += ApplyInverseInertia(t, inertiaTensor); break;
-                case ForceMode.VelocityChange: spin += t; break;
-            }
+            if (mode == ForceMode.Force) torque += t; else spin += ApplyInverseInertia(t, inertiaTensor);
         }
 
         public void AddForceAtPosition(Vector3 f, Vector3 point, ForceMode mode = ForceMode.Force)
@@ -102,17 +87,15 @@ namespace UnityEngine
             if (isKinematic) return;
             Vector3 arm = point - worldCenterOfMass;
             AddForce(f, mode);
-            // Acceleration and VelocityChange are mass-independent forms of Force and Impulse.
-            if (mode == ForceMode.Acceleration) AddTorque(Vector3.Cross(arm, f * massValue), ForceMode.Force);
-            else if (mode == ForceMode.VelocityChange) AddTorque(Vector3.Cross(arm, f * massValue), ForceMode.Impulse);
-            else AddTorque(Vector3.Cross(arm, f), mode);
+            AddTorque(Vector3.Cross(arm, f), mode);
         }
 
         public Vector3 GetPointVelocity(Vector3 worldPoint) => velocity + Vector3.Cross(spin, worldPoint - worldCenterOfMass);
 
-        public void MovePosition(Vector3 target) { pendingPosition = target; sleeping = false; }
-        public void MoveRotation(Quaternion target) { pendingRotation = target; sleeping = false; }
-        public void WakeUp() => sleeping = false;
+        public void MovePosition(Vector3 target) => pendingPosition = target;
+        public void MoveRotation(Quaternion target) => pendingRotation = target;
+        /// <summary>The stand-in's bodies never sleep.</summary>
+        public void WakeUp() { }
 
         internal void ApplyPendingMoves()
         {
@@ -121,17 +104,14 @@ namespace UnityEngine
             pendingPosition = null; pendingRotation = null;
         }
 
-        internal void ClearForces() => force = acceleration = torque = angularAcceleration = Vector3.zero;
+        internal void ClearForces() => force = torque = Vector3.zero;
 
         // One semi-implicit Euler step about the centre of mass.
         internal void Integrate(float dt, Vector3 gravity)
         {
-            if (sleeping) { ClearForces(); return; }
             MassFrame(out Vector3 centre, out Vector3 inertia);
-            if (customCenter.HasValue) centre = customCenter.Value;
-            if (customInertia.HasValue) inertia = customInertia.Value;
-            velocity += (force / massValue + acceleration + (useGravity ? gravity : Vector3.zero)) * dt;
-            spin += (ApplyInverseInertia(torque, inertia) + angularAcceleration) * dt;
+            velocity += (force / massValue + (useGravity ? gravity : Vector3.zero)) * dt;
+            spin += ApplyInverseInertia(torque, inertia) * dt;
             ClearForces();
             velocity *= 1f / (1f + dt * Math.Max(0, linearDamping));
             spin *= 1f / (1f + dt * Math.Max(0, angularDamping));

@@ -5,17 +5,16 @@ using UnityEngine.UI;
 
 namespace UnityEngine
 {
-    public enum RenderMode { ScreenSpaceOverlay, WorldSpace }
+    public enum RenderMode { ScreenSpaceOverlay }
     public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter }
     public enum HorizontalWrapMode { Wrap }
     public enum VerticalWrapMode { Truncate }
 
     public sealed class Canvas : Behaviour
     {
-        public RenderMode renderMode { get; set; }
-        public int sortingOrder { get; set; }
+        /// <summary>The stand-in's canvases are screen-space overlays.</summary>
+        public RenderMode renderMode { set { } }
         public float scaleFactor { get; set; } = 1f;
-        public Camera worldCamera { get; set; }
         public bool isRootCanvas => rootCanvas == this;
         public Canvas rootCanvas
         {
@@ -43,25 +42,19 @@ namespace UnityEngine
         public float alpha { get; set; } = 1f;
         public bool interactable { get; set; } = true;
         public bool blocksRaycasts { get; set; } = true;
-        public bool ignoreParentGroups { get; set; }
     }
 
     public sealed class CanvasRenderer : Component
     {
         Color color = Color.white;
-        public bool cull { get; set; }
         public void SetAlpha(float alpha) => color.a = alpha;
         // This renderer's alpha times the alpha of the enabled CanvasGroups above it.
         public float GetInheritedAlpha()
         {
             float alpha = color.a;
             for (Transform t = transform; t != null; t = t.parent)
-            {
-                bool stop = false;
                 foreach (CanvasGroup group in t.GetComponents<CanvasGroup>())
-                    if (group.enabled) { alpha *= group.alpha; stop |= group.ignoreParentGroups; }
-                if (stop) break;
-            }
+                    if (group.enabled) alpha *= group.alpha;
             return alpha;
         }
     }
@@ -69,25 +62,14 @@ namespace UnityEngine
     public static class RectTransformUtility
     {
         // Without a camera the canvas is a screen-space overlay, whose world space is screen pixels: the
-        // point is carried along +z onto the rect's plane.
-        public static bool ScreenPointToWorldPointInRectangle(RectTransform rect, Vector2 screenPoint, Camera cam, out Vector3 worldPoint)
-        {
-            worldPoint = Vector2.zero;
-            Ray ray = cam != null ? cam.ScreenPointToRay(screenPoint) : new Ray(new Vector3(screenPoint.x, screenPoint.y, -100f), Vector3.forward);
-            if (!new Plane(rect.rotation * Vector3.back, rect.position).Raycast(ray, out float distance)) return false;
-            worldPoint = ray.GetPoint(distance);
-            return true;
-        }
-
+        // point is carried along +z onto the rect's plane. The stand-in has no other canvases.
         public static bool ScreenPointToLocalPointInRectangle(RectTransform rect, Vector2 screenPoint, Camera cam, out Vector2 localPoint)
         {
             localPoint = Vector2.zero;
-            if (!ScreenPointToWorldPointInRectangle(rect, screenPoint, cam, out Vector3 world)) return false;
-            localPoint = rect.InverseTransformPoint(world);
+            Ray ray = new Ray(new Vector3(screenPoint.x, screenPoint.y, -100f), Vector3.forward);
+            if (!new Plane(rect.rotation * Vector3.back, rect.position).Raycast(ray, out float distance)) return false;
+            localPoint = rect.InverseTransformPoint(ray.GetPoint(distance));
             return true;
         }
-
-        public static bool RectangleContainsScreenPoint(RectTransform rect, Vector2 screenPoint, Camera cam = null)
-            => ScreenPointToLocalPointInRectangle(rect, screenPoint, cam, out Vector2 local) && rect.rect.Contains(local);
     }
 }

@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine: mesh effects (BaseMeshEffect, Shadow, Outline) that change a graphic's
-// mesh, and the masks (Mask, RectMask2D), which here only limit raycasts. Nothing is drawn.
+// mesh, and the masks (Mask, RectMask2D), which the game only names. Nothing is drawn.
 using System.Collections.Generic;
 using UnityEngine.EventSystems;
 

@@ -24,8 +24,6 @@ namespace UnityEngine.EventSystems
     {
         protected readonly EventSystem m_EventSystem;
         public BaseEventData(EventSystem eventSystem) { m_EventSystem = eventSystem; }
-        public bool used { get; private set; }
-        public virtual void Reset() => used = false;
         public GameObject selectedObject
         {
             get => m_EventSystem ? m_EventSystem.currentSelectedGameObject : null;
@@ -49,7 +47,6 @@ namespace UnityEngine.EventSystems
     {
         public AxisEventData(EventSystem eventSystem) : base(eventSystem) { }
         public MoveDirection moveDir { get; set; } = MoveDirection.None;
-        public Vector2 moveVector { get; set; }
     }
 
     public static class ExecuteEvents
@@ -131,7 +128,7 @@ namespace UnityEngine.EventSystems
 
         public bool IsPointerOverGameObject() => Module != null && Mouse.current != null && Raycast(Mouse.current.position.ReadValue()) != null;
 
-        // The topmost raycast target under a screen point: root canvases with a GraphicRaycaster by sortingOrder, each drawn
+        // The topmost raycast target under a screen point: root canvases with a GraphicRaycaster, each drawn
         // depth first, so the last hit is on top. As Unity's input module, the UI is raycast once per
         // frame for a pointer position: later asks in the same frame at the same point get that answer.
         static int castFrame = -1; static Vector2 castPoint; static Graphic castHit;
@@ -146,31 +143,30 @@ namespace UnityEngine.EventSystems
         {
             Graphic top = null;
             foreach (Canvas canvas in Engine.Live<Canvas>().Where(c => c.isActiveAndEnabled && c.isRootCanvas
-                && c.GetComponents<GraphicRaycaster>().Any(g => g.isActiveAndEnabled)).OrderBy(c => c.sortingOrder))
+                && c.GetComponents<GraphicRaycaster>().Any(g => g.isActiveAndEnabled)))
             {
-                Camera cam = canvas.renderMode == RenderMode.ScreenSpaceOverlay ? null : canvas.worldCamera;
-                Ray ray = cam != null ? cam.ScreenPointToRay(screenPoint) : new Ray(new Vector3(screenPoint.x, screenPoint.y, -100f), Vector3.forward);
+                // A screen-space overlay: its world space is screen pixels, seen along +z.
+                Ray ray = new Ray(new Vector3(screenPoint.x, screenPoint.y, -100f), Vector3.forward);
                 Transform t = canvas.transform;
-                Walk(t, t.TransformPoint(Vector3.zero), t.TransformVector(Vector3.right), t.TransformVector(Vector3.up), t.TransformVector(Vector3.forward),
-                    ray, screenPoint, cam, ref top);
+                Walk(t, t.TransformPoint(Vector3.zero), t.TransformVector(Vector3.right), t.TransformVector(Vector3.up), t.TransformVector(Vector3.forward), ray, ref top);
             }
             return top;
         }
 
         // Depth first with each node's local-to-world map (origin and axes) carried down from its parent,
         // as Transform.TransformPoint composes it.
-        static void Walk(Transform node, Vector3 o, Vector3 ax, Vector3 ay, Vector3 az, Ray ray, Vector2 point, Camera cam, ref Graphic top)
+        static void Walk(Transform node, Vector3 o, Vector3 ax, Vector3 ay, Vector3 az, Ray ray, ref Graphic top)
         {
             Graphic[] graphics = node.GetComponents<Graphic>();
             if (graphics.Length > 0 && node is RectTransform rect && Hit(o, ax, ay, ray, out Vector2 local) && rect.rect.Contains(local))
-                foreach (Graphic graphic in graphics) if (Passes(graphic, point, cam)) top = graphic;
+                foreach (Graphic graphic in graphics) if (Passes(graphic)) top = graphic;
             for (int i = 0; i < node.childCount; i++)
             {
                 Transform c = node.GetChild(i);
                 if (!c.gameObject.activeSelf) continue;
                 Vector3 p = c.localPosition, s = c.localScale; Quaternion q = c.localRotation;
                 Vector3 Map(Vector3 v) => ax * v.x + ay * v.y + az * v.z;
-                Walk(c, o + Map(p), Map(q * new Vector3(s.x, 0f, 0f)), Map(q * new Vector3(0f, s.y, 0f)), Map(q * new Vector3(0f, 0f, s.z)), ray, point, cam, ref top);
+                Walk(c, o + Map(p), Map(q * new Vector3(s.x, 0f, 0f)), Map(q * new Vector3(0f, s.y, 0f)), Map(q * new Vector3(0f, 0f, s.z)), ray, ref top);
             }
         }
 
@@ -186,23 +182,13 @@ namespace UnityEngine.EventSystems
             return distance > 0f;
         }
 
-        // Alpha does not matter, as in Unity; enabled CanvasGroups up to one that ignores its parents must
-        // block raycasts, and an enabled Mask or RectMask2D above must contain the point.
-        static bool Passes(Graphic graphic, Vector2 point, Camera cam)
+        // Alpha does not matter, as in Unity; the enabled CanvasGroups above must block raycasts.
+        static bool Passes(Graphic graphic)
         {
-            if (!graphic.enabled || !graphic.raycastTarget || graphic.canvasRenderer.cull) return false;
-            bool groups = true;
+            if (!graphic.enabled || !graphic.raycastTarget) return false;
             for (Transform t = graphic.transform; t != null; t = t.parent)
-                foreach (Component c in t.GetComponents<Component>())
-                {
-                    if (c is CanvasGroup group && groups && group.enabled)
-                    {
-                        if (!group.blocksRaycasts) return false;
-                        groups = !group.ignoreParentGroups;
-                    }
-                    else if ((c is Mask || c is RectMask2D) && ((Behaviour)c).enabled
-                        && !RectTransformUtility.RectangleContainsScreenPoint((RectTransform)t, point, cam)) return false;
-                }
+                foreach (CanvasGroup group in t.GetComponents<CanvasGroup>())
+                    if (group.enabled && !group.blocksRaycasts) return false;
             return true;
         }
 
@@ -235,12 +221,12 @@ namespace UnityEngine.InputSystem.UI
             if (system.sendNavigationEvents && keys != null && selected != null)
             {
                 var axis = new AxisEventData(system);
-                if (keys.leftArrowKey.wasPressedThisFrame) { axis.moveDir = MoveDirection.Left; axis.moveVector = Vector2.left; }
-                else if (keys.rightArrowKey.wasPressedThisFrame) { axis.moveDir = MoveDirection.Right; axis.moveVector = Vector2.right; }
-                else if (keys.upArrowKey.wasPressedThisFrame) { axis.moveDir = MoveDirection.Up; axis.moveVector = Vector2.up; }
-                else if (keys.downArrowKey.wasPressedThisFrame) { axis.moveDir = MoveDirection.Down; axis.moveVector = Vector2.down; }
+                if (keys.leftArrowKey.wasPressedThisFrame) axis.moveDir = MoveDirection.Left;
+                else if (keys.rightArrowKey.wasPressedThisFrame) axis.moveDir = MoveDirection.Right;
+                else if (keys.upArrowKey.wasPressedThisFrame) axis.moveDir = MoveDirection.Up;
+                else if (keys.downArrowKey.wasPressedThisFrame) axis.moveDir = MoveDirection.Down;
                 if (axis.moveDir != MoveDirection.None) ExecuteEvents.Execute(selected, axis, ExecuteEvents.moveHandler);
-                if (!axis.used && keys.enterKey.wasPressedThisFrame && selected != null)
+                if (keys.enterKey.wasPressedThisFrame && selected != null)
                     ExecuteEvents.Execute(selected, new BaseEventData(system), ExecuteEvents.submitHandler);
             }
             ProcessPointer();
@@ -252,7 +238,6 @@ namespace UnityEngine.InputSystem.UI
             if (mouse == null) return;
             Vector2 position = mouse.position.ReadValue();
             PointerEventData e = pointer ??= new PointerEventData(eventSystem) { position = position };
-            e.Reset();
             e.button = PointerEventData.InputButton.Left;
             e.delta = position - e.position; e.position = position;
             Graphic hit = EventSystem.Raycast(position);

@@ -16,10 +16,8 @@ namespace UnityEngine.UI
         bool verticesDirty = true;
         Rect builtRect;
 
-        // Stand-in, not Unity API: the size of the mesh built at the last rebuild, and how many rebuilds ran.
+        // Stand-in, not Unity API: the size of the mesh built at the last rebuild.
         public int vertexCount { get; private set; }
-        public int triangleCount { get; private set; }
-        public int rebuildCount { get; private set; }
 
         public virtual Color color { get => m_Color; set { if (m_Color.Equals(value)) return; m_Color = value; SetVerticesDirty(); } }
         public virtual bool raycastTarget { get => m_RaycastTarget; set => m_RaycastTarget = value; }
@@ -58,13 +56,13 @@ namespace UnityEngine.UI
         {
             Rect r = GetPixelAdjustedRect();
             if (r != builtRect) verticesDirty = true;
-            if (!verticesDirty || canvasRenderer.cull) return;
+            if (!verticesDirty) return;
             verticesDirty = false; builtRect = r;
             VertexHelper vh = s_Helper;
             vh.Clear();
             if (r.width >= 0f && r.height >= 0f) OnPopulateMesh(vh);
             foreach (BaseMeshEffect effect in GetComponents<BaseMeshEffect>()) if (effect.isActiveAndEnabled) effect.ModifyMesh(vh);
-            vertexCount = vh.currentVertCount; triangleCount = vh.currentIndexCount / 3; rebuildCount++;
+            vertexCount = vh.currentVertCount;
         }
     }
 

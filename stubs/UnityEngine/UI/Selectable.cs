@@ -11,16 +11,13 @@ namespace UnityEngine.UI
         static readonly List<Selectable> s_Enabled = new List<Selectable>();
         [SerializeField] bool m_Interactable = true;
 
-        // Interactable, and no enabled CanvasGroup above (up to one that ignores its parents) forbids it.
+        // Interactable, and no enabled CanvasGroup above forbids it.
         public virtual bool IsInteractable()
         {
             if (!m_Interactable) return false;
             for (Transform t = transform; t != null; t = t.parent)
                 foreach (CanvasGroup group in t.GetComponents<CanvasGroup>())
-                {
                     if (group.enabled && !group.interactable) return false;
-                    if (group.ignoreParentGroups) return true;
-                }
             return true;
         }
 
