@@ -35,17 +35,14 @@ namespace ElraNix.Core
 
             // Camera, moon, input.
             var cam = Node("Main Camera", r, P(0, 11, -12.5f)).AddComponent<Camera>();
-            cam.tag = "MainCamera"; cam.transform.LookAt(P(0, 0, -1.2f)); cam.fieldOfView = 50; cam.backgroundColor = new Color(.078f, .14f, .18f);
+            cam.tag = "MainCamera"; cam.transform.LookAt(P(0, 0, -1.2f)); cam.fieldOfView = 50;
             cam.gameObject.AddComponent<AudioListener>();
-            var moon = Lamp("Moon", r, P(0, 12, 0), LightType.Directional, new Color(.67f, .77f, .87f), .85f, 0); moon.transform.rotation = Quaternion.Euler(50, -30, 0);
+            var moon = Node("Moon", r, P(0, 12, 0)).AddComponent<Light>(); moon.type = LightType.Directional; moon.transform.rotation = Quaternion.Euler(50, -30, 0);
             var eventSystem = Node("EventSystem", r, Vector3.zero); eventSystem.AddComponent<EventSystem>(); eventSystem.AddComponent<InputSystemUIInputModule>();
 
             // The fire: controller and night clock on one object, slots, drop rings, flames, coals and light.
             var fireGo = Node("Campfire", r, Vector3.zero); var ft = fireGo.transform;
             var fire = fireGo.AddComponent<FireController>(); var run = fireGo.AddComponent<NightRunController>(); var firePresentation = fireGo.AddComponent<FirePresentation>();
-            for (int i = 0; i < 9; i++) { float a = i * Mathf.PI * 2 / 9; Shape(PrimitiveType.Sphere, "Stone " + (i + 1), ft, P(Mathf.Cos(a) * 1.05f, .1f, Mathf.Sin(a) * 1.05f), P(.42f, .26f, .36f), Stone); }
-            Shape(PrimitiveType.Cylinder, "Firewood 1", ft, P(0, .16f, 0), P(.18f, .6f, .18f), Bark, P(0, 35, 90));
-            Shape(PrimitiveType.Cylinder, "Firewood 2", ft, P(0, .2f, 0), P(.18f, .6f, .18f), Bark, P(0, -35, 90));
             var coals = new Renderer[4];
             for (int i = 0; i < coals.Length; i++)
                 coals[i] = Glow(Shape(PrimitiveType.Sphere, "Coal " + (i + 1), ft, P(i % 2 == 0 ? -.25f : .25f, .08f, i < 2 ? -.2f : .22f), P(.26f, .14f, .24f), new Color(.35f, .08f, .03f)), new Color(2f, .7f, .16f));
@@ -53,7 +50,7 @@ namespace ElraNix.Core
             Shape(PrimitiveType.Capsule, "Flame 1", flames, P(0, .45f, 0), P(.5f, .5f, .5f), new Color(1f, .45f, .1f));
             Shape(PrimitiveType.Capsule, "Flame 2", flames, P(-.18f, .35f, .1f), P(.34f, .38f, .34f), new Color(1f, .62f, .2f));
             Shape(PrimitiveType.Capsule, "Flame 3", flames, P(.2f, .33f, -.08f), P(.3f, .34f, .3f), new Color(1f, .8f, .35f));
-            var fireLight = Lamp("Fire light", ft, P(0, 1.2f, 0), LightType.Point, new Color(1f, .56f, .25f), 2.4f, 9);
+            var fireLight = Lamp("Fire light", ft, P(0, 1.2f, 0), 2.4f, 9);
             var slots = new[] { Node("Fire slot 1", ft, P(-.55f, .35f, .25f)).transform, Node("Fire slot 2", ft, P(.55f, .35f, .25f)).transform, Node("Fire slot 3", ft, P(0, .35f, -.45f)).transform };
             slots[0].localRotation = Quaternion.Euler(0, -25, 0); slots[1].localRotation = Quaternion.Euler(0, 25, 0);
             var dropRing = Shape(PrimitiveType.Cylinder, "Drop ring", ft, P(0, .04f, 0), P(3.2f, .005f, 3.2f), new Color(.45f, .85f, .56f)).GetComponent<Renderer>();
@@ -74,12 +71,12 @@ namespace ElraNix.Core
             // Fuel handling (drag and burn share an object) and the pool: eight papers, eight logs.
             var fuelGo = Node("Fuel handling", r, Vector3.zero);
             var drag = fuelGo.AddComponent<FuelDragController>(); var burn = fuelGo.AddComponent<FuelBurnSystem>();
-            var pool = Node("Fuel pool", r, Vector3.zero).transform; var items = new FuelItem[16]; var papers = new FuelItem[8];
+            var pool = Node("Fuel pool", r, Vector3.zero).transform; var items = new FuelItem[16];
             for (int i = 0; i < 8; i++)
             {
-                var paper = papers[i] = items[i] = Fuel("Paper " + (i + 1), pool, P(3.25f, .54f, -3.4f), P(.7f, .08f, .5f));
+                var paper = items[i] = Fuel("Paper " + (i + 1), pool, P(.7f, .08f, .5f));
                 Shape(PrimitiveType.Cube, "Paper sheet", paper.transform, Vector3.zero, P(.68f, .06f, .48f), new Color(.93f, .9f, .8f));
-                var log = items[8 + i] = Fuel("Log " + (i + 1), pool, P(3.1f - (i % 6) * 1.12f, .54f, -4.35f), P(1f, .3f, .3f)); log.Configure(FuelKind.DryLog);
+                var log = items[8 + i] = Fuel("Log " + (i + 1), pool, P(1f, .3f, .3f)); log.Configure(FuelKind.DryLog);
                 Shape(PrimitiveType.Cylinder, "Log wood", log.transform, Vector3.zero, P(.3f, .5f, .3f), new Color(.55f, .36f, .2f), P(0, 0, 90));
                 Shape(PrimitiveType.Sphere, "Moisture 1", log.transform, P(-.22f, .17f, .05f), P(.09f, .09f, .09f), new Color(.46f, .7f, .9f)).SetActive(false);
                 Shape(PrimitiveType.Sphere, "Moisture 2", log.transform, P(.24f, .16f, -.06f), P(.08f, .08f, .08f), new Color(.46f, .7f, .9f)).SetActive(false);
@@ -88,7 +85,7 @@ namespace ElraNix.Core
             // The axe on its rack: the handle points at the camera, its end is the grip, the blade strikes.
             var axeGo = Node("Axe", r, P(3.2f, 1f, -1.9f)); var at = axeGo.transform; at.localRotation = Quaternion.Euler(0, -20, 0);
             var axe = axeGo.AddComponent<MouseAxe>(); var body = axeGo.GetComponent<Rigidbody>();
-            body.mass = 1; body.useGravity = false; body.isKinematic = true; body.angularDamping = 2f;
+            body.useGravity = false; body.isKinematic = true; body.angularDamping = 2f;
             body.constraints = RigidbodyConstraints.FreezePositionY | RigidbodyConstraints.FreezeRotationX | RigidbodyConstraints.FreezeRotationZ;
             Shape(PrimitiveType.Cube, "Axe handle", at, P(0, 0, -.02f), P(.09f, .09f, 1.3f), new Color(.6f, .42f, .24f), solid: true);
             var grip = Shape(PrimitiveType.Cube, "Axe grip", at, P(0, 0, -.72f), P(.16f, .16f, .22f), new Color(.96f, .86f, .62f), solid: true);
@@ -132,15 +129,13 @@ namespace ElraNix.Core
                 var ember = embers[i] = emberGo.AddComponent<EscapedEmber>();
                 ember.visual = visual; ember.glow = new[] { glow, core }; ember.pickCollider = pick;
                 ember.marker = Shape(PrimitiveType.Quad, "Ember marker", et, P(0, -.08f, 0), Vector3.one, Amber, P(90, 0, 0)).GetComponent<Renderer>();
-                ember.emberLight = Lamp("Ember light", et, P(0, .25f, 0), LightType.Point, new Color(1f, .45f, .15f), .65f, 1.6f);
+                ember.emberLight = Lamp("Ember light", et, P(0, .25f, 0), .65f, 1.6f, new Color(1f, .45f, .15f));
             }
 
             // The drying shelter: "Shelter" stands at the centre of the drop box's top face.
             var shelterGo = Node("Shelter", r, P(-3.9f, 1f, -1.2f)); var st = shelterGo.transform;
             var dropArea = shelterGo.AddComponent<BoxCollider>(); dropArea.isTrigger = true; dropArea.center = P(0, -.5f, 0); dropArea.size = P(1.9f, 1f, 1.5f);
             var shelter = shelterGo.AddComponent<DryingShelter>();
-            for (int i = 0; i < 4; i++) Shape(PrimitiveType.Cylinder, "Shelter post " + (i + 1), st, P(i % 2 == 0 ? -.88f : .88f, -.05f, i < 2 ? -.68f : .68f), P(.12f, .95f, .12f), Bark);
-            Shape(PrimitiveType.Cube, "Shelter roof", st, P(0, 1f, 0), P(2.3f, .12f, 1.9f), new Color(.56f, .47f, .28f), P(-10, 0, 0));
             Shape(PrimitiveType.Cube, "Shelter grate", st, P(0, -.52f, 0), P(1.7f, .06f, 1.3f), new Color(.42f, .3f, .18f));
             var shelterPlaces = new[] { Node("Shelter place 1", st, P(-.45f, -.45f, 0)).transform, Node("Shelter place 2", st, P(.45f, -.45f, 0)).transform };
             var shelterLabel = Node("Shelter label anchor", st, P(0, 1.2f, 0)).transform;
@@ -148,9 +143,7 @@ namespace ElraNix.Core
             // The traveler with his lantern, the basket and its target ring, all shown while he visits.
             var visitor = Node("Traveler", r, P(5.9f, 0, -.3f)); visitor.SetActive(false); var vt = visitor.transform;
             Shape(PrimitiveType.Capsule, "Traveler body", vt, P(0, .9f, 0), P(.6f, .9f, .6f), new Color(.3f, .33f, .38f));
-            Shape(PrimitiveType.Sphere, "Traveler head", vt, P(0, 1.95f, 0), P(.36f, .36f, .36f), new Color(.86f, .7f, .56f));
-            var lantern = Lamp("Lantern", vt, P(-.42f, 1.1f, -.2f), LightType.Point, new Color(1f, .78f, .45f), .5f, 3);
-            Shape(PrimitiveType.Cube, "Lantern glass", lantern.transform, Vector3.zero, P(.14f, .2f, .14f), new Color(1f, .8f, .5f));
+            var lantern = Lamp("Lantern", vt, P(-.42f, 1.1f, -.2f), .5f, 3, new Color(1f, .78f, .45f));
             var basket = Shape(PrimitiveType.Cylinder, "Basket", vt, P(-.7f, .2f, -.7f), P(.6f, .2f, .6f), new Color(.62f, .46f, .26f)).transform;
             var basketRing = Shape(PrimitiveType.Cylinder, "Basket ring", vt, P(-.7f, .02f, -.7f), P(1.8f, .005f, 1.8f), Amber).GetComponent<Renderer>();
 
@@ -194,7 +187,6 @@ namespace ElraNix.Core
             var nightLabel = Line("Night", nightPanel, 24, 16, 440, 28, "", 20, Muted);
             var clock = Line("Clock", nightPanel, 500, 10, 176, 44, "", 36, Ivory, TextAnchor.UpperRight);
             var delivery = Line("Delivery", nightPanel, 24, 54, 652, 28, "", 20, Ivory);
-            Icon("Moon icon", nightPanel, TL, V(6, -94), 26, CampIconKind.Moon, Muted); Icon("Sunrise icon", nightPanel, TL, V(666, -94), 26, CampIconKind.Sunrise, Amber);
             var progressMarker = Picture("Progress marker", Picture("Night track", nightPanel, TL, TL, V(40, -110), V(620, 6), Track).transform, ML, MC, Vector2.zero, V(18, 18), Amber).rectTransform;
 
             var pause = Press("Pause", hud, TC, TC, V(0, -96), V(180, 52), "Пауза", out _);
@@ -213,8 +205,8 @@ namespace ElraNix.Core
                 slotImages[i] = Picture(n + " light", slot, TL, TL, V(12, -14), V(8, 72), Track);
                 slotIcons[i] = Icon(n + " icon", slot, TL, V(28, -14), 40, CampIconKind.EmptySlot, Muted);
                 slotNumbers[i] = Line(n + " number", slot, 28, 60, 40, 26, "", 18, Muted, TextAnchor.UpperCenter);
-                slotTitles[i] = Line(n + " title", slot, 80, 14, 132, 28, "Место " + (i + 1), 20, Ivory);
-                slotStatus[i] = Line(n + " status", slot, 80, 44, 132, 50, "свободно", 20, Muted);
+                slotTitles[i] = Line(n + " title", slot, 80, 14, 132, 28, "", 20, Ivory);
+                slotStatus[i] = Line(n + " status", slot, 80, 44, 132, 50, "", 20, Muted);
             }
             var instruction = Label("Instruction", hud, BC, BC, V(0, 136), V(1100, 36), "", 22, Ivory, TextAnchor.MiddleCenter);
             var toolHintRoot = Ui("Tool hint panel", hud, BC, BC, V(0, 180), V(1100, 40));
@@ -246,7 +238,7 @@ namespace ElraNix.Core
             Line("Victory title", victory, 40, 28, 600, 50, "Рассвет", 40, Amber, TextAnchor.UpperCenter);
             var victoryStats = Line("Victory stats", victory, 40, 90, 600, 64, "", 22, Ivory, TextAnchor.UpperCenter);
             var victoryExplanation = Line("Victory explanation", victory, 40, 160, 600, 56, "", 20, Muted, TextAnchor.UpperCenter);
-            var retry = Press("Next night", victory, BC, BC, V(0, 32), V(380, 64), "Следующая ночь", out var victoryAction, true);
+            var retry = Press("Next night", victory, BC, BC, V(0, 32), V(380, 64), "", out var victoryAction, true);
 
             var defeat = Panel("Defeat panel", hud, MC, MC, V(0, 40), V(600, 270)); defeat.gameObject.SetActive(false);
             Line("Defeat title", defeat, 40, 28, 520, 50, "Огонь погас", 40, new Color(1f, .47f, .28f), TextAnchor.UpperCenter);
@@ -257,7 +249,7 @@ namespace ElraNix.Core
             var tutorialStep = Line("Tutorial step", tutorialCard, 32, 22, 240, 24, "", 18, Amber);
             var tutorialTitle = Line("Tutorial title", tutorialCard, 32, 60, 656, 34, "", 28, Ivory);
             var tutorialBody = Line("Tutorial text", tutorialCard, 32, 100, 656, 96, "", 20, Muted);
-            var tutorialNext = Press("Tutorial next", tutorialCard, TR, TR, V(-24, -14), V(220, 44), "Показать как", out var tutorialNextLabel, true);
+            var tutorialNext = Press("Tutorial next", tutorialCard, TR, TR, V(-24, -14), V(220, 44), "", out var tutorialNextLabel, true);
             var tutorialSkip = Press("Tutorial skip", tutorialCard, TR, TR, V(-260, -14), V(170, 44), "Пропустить", out _);
 
             var caption = Panel("Ending caption", ui, TC, TC, V(0, -140), V(900, 150), true); caption.gameObject.SetActive(false);
@@ -268,16 +260,16 @@ namespace ElraNix.Core
             var mainMenu = Press("Main menu", actions, MR, MR, Vector2.zero, V(340, 64), "Главное меню", out _);
 
             var overlay = Stretch("Menu", ui); var overlayImage = overlay.gameObject.AddComponent<Image>();
-            overlayImage.color = new Color(.03f, .05f, .06f, .72f); overlayImage.raycastTarget = true; overlay.gameObject.AddComponent<CanvasGroup>();
+            overlayImage.color = new Color(.03f, .05f, .06f, .72f); overlayImage.raycastTarget = true;
             var home = Panel("Home card", overlay, MC, MC, V(-432, 0), V(560, 624), true);
             Line("Game title", home, 48, 44, 464, 52, "Костёр до рассвета", 40, Ivory);
             var subtitle = Line("Subtitle", home, 48, 106, 464, 30, "", 24, Amber);
             var description = Line("Description", home, 48, 150, 464, 80, "", 20, Muted);
             var selection = Ui("Night selection", home, TL, TL, V(48, -296), V(464, 56)); selection.gameObject.SetActive(false);
             var night1 = Tab("Night 1", selection, 0, "Ночь 1"); var night2 = Tab("Night 2", selection, 240, "Ночь 2");
-            var play = Press("Play", home, TL, TL, V(48, -316), V(464, 64), "Играть", out var playLabel, true);
+            var play = Press("Play", home, TL, TL, V(48, -316), V(464, 64), "", out var playLabel, true);
             var settingsButton = Press("Settings", home, TL, TL, V(48, -396), V(464, 64), "Настройки", out _);
-            var exit = Press("Exit", home, TL, TL, V(48, -476), V(464, 64), "Выход", out var exitLabel);
+            var exit = Press("Exit", home, TL, TL, V(48, -476), V(464, 64), "", out var exitLabel);
             var replayTutorial = Press("Replay tutorial", home, TL, TL, V(48, -556), V(464, 64), "Повторить обучение", out _);
             Line("Hint", home, 48, 568, 464, 40, "Esc — пауза · ЛКМ — взять, перетащить, отпустить", 18, Muted);
             var settings = Panel("Settings card", overlay, MC, MC, V(-432, 0), V(560, 520), true); settings.gameObject.SetActive(false);
@@ -295,16 +287,10 @@ namespace ElraNix.Core
             bubble.viewCamera = cam; bubble.target = vt; bubble.avoid = new[] { heatPanel, guide, nightPanel, questCards, eventCard, slotRow, (RectTransform)pause.transform, shelterCard };
             bubble.protectWorldTarget = ft; bubble.protectSupply = returnSurface; bubble.connector = connector;
 
-            // Sound: one silent placeholder clip per CampSound (loops last several seconds), six voices.
+            // Sound: one silent placeholder clip per CampSound with the library's default gain, interval and pitch; six voices.
             var library = ScriptableObject.CreateInstance<CampSoundLibrary>(); library.name = "Camp sounds";
             var ids = (CampSound[])System.Enum.GetValues(typeof(CampSound)); library.entries = new CampSoundEntry[ids.Length];
-            for (int i = 0; i < ids.Length; i++)
-            {
-                CampSound id = ids[i];
-                bool loop = id == CampSound.Campfire || id == CampSound.ConveyorLoop || id == CampSound.Wind, result = id == CampSound.Victory || id == CampSound.Defeat || id == CampSound.FireOut;
-                library.entries[i] = new CampSoundEntry { id = id, clip = Silence(id.ToString(), loop ? 4f : result ? 2f : .6f), gain = result ? .6f : loop ? .35f : .4f,
-                    interval = id == CampSound.UiClick ? .05f : .1f, varyPitch = !loop && (id <= CampSound.Regrow || id == CampSound.PaperReturn) };
-            }
+            for (int i = 0; i < ids.Length; i++) library.entries[i] = new CampSoundEntry { id = ids[i], clip = Silence(ids[i].ToString(), 1) };
             campAudio.library = library; campAudio.fire = fire; campAudio.run = run; campAudio.fuel = drag; campAudio.burn = burn; campAudio.conveyor = conveyor;
             campAudio.axe = axe; campAudio.trees = trees; campAudio.events = events; campAudio.weather = weather; campAudio.menu = menu;
             campAudio.fireLoop = Sound("Fire loop", sounds); campAudio.beltLoop = Sound("Belt loop", sounds); campAudio.uiSource = Sound("Interface sound", sounds);
@@ -313,9 +299,9 @@ namespace ElraNix.Core
 
             // Wiring.
             run.Configure(fire, drag, conveyor);
-            drag.Configure(cam, fire, items, slots, slotImages, slotStatus, instruction, dropRing); drag.ConfigurePool(items); drag.ConfigureReturnSurface(returnSurface);
+            drag.Configure(cam, fire, items, slots, slotImages, slotStatus, instruction, dropRing); drag.ConfigureReturnSurface(returnSurface);
             burn.Configure(fire, drag);
-            conveyor.Configure(fire, drag, burn, belt, marks); conveyor.ConfigureStartingStock(papers);
+            conveyor.Configure(fire, drag, burn, belt, marks);
             difficulty.Configure(run, fire, conveyor, drag, burn);
             firePresentation.Configure(fire, flames, fireLight);
             emberwood.fire = fire; emberwood.conveyor = conveyor; emberwood.emberRenderers = coals; emberwood.rollers = rollers;
@@ -324,7 +310,7 @@ namespace ElraNix.Core
             progression.fire = fire; progression.run = run; progression.trees = trees;
 
             events.fire = fire; events.run = run; events.fuel = drag; events.axe = axe; events.viewCamera = cam; events.embers = embers; events.dropRing = emberRing;
-            events.landingOffsets = new[] { P(-2.3f, .1f, -1.4f), P(2.1f, .1f, 1.5f), P(-2.1f, .1f, 1.6f), P(1.5f, .1f, -2.1f) }; events.dropRadius = 1.6f; events.dropPlaneHeight = .72f;
+            events.landingOffsets = new[] { P(-2.3f, .1f, -1.4f), P(2.1f, .1f, 1.5f), P(-2.1f, .1f, 1.6f), P(1.5f, .1f, -2.1f) };
             rain.run = run; rain.fire = fire; rain.drag = drag; rain.burn = burn;
             rainShow.rain = rain; rainShow.weather = weather; rainShow.drops = drops; rainShow.rainAudio = rainAudio;
             weather.events = events; weather.pines = pines; weather.flames = flames; weather.windAudio = windAudio; weather.windFlecks = windFlecks;
@@ -395,8 +381,9 @@ namespace ElraNix.Core
         static Renderer Glow(GameObject go, Color emission)
         { var renderer = go.GetComponent<Renderer>(); renderer.material.EnableKeyword("_EMISSION"); renderer.material.SetColor("_EmissionColor", emission); return renderer; }
         static Material Mat(Color color) { var material = new Material(Shader.Find("Universal Render Pipeline/Lit")); material.SetColor("_BaseColor", color); return material; }
-        static Light Lamp(string name, Transform parent, Vector3 local, LightType type, Color color, float intensity, float range)
-        { var light = Node(name, parent, local).AddComponent<Light>(); light.type = type; light.color = color; light.intensity = intensity; if (range > 0) light.range = range; return light; }
+        /// <summary>A point light; its colour is left to the component that sets it where none is given.</summary>
+        static Light Lamp(string name, Transform parent, Vector3 local, float intensity, float range, Color? color = null)
+        { var light = Node(name, parent, local).AddComponent<Light>(); if (color.HasValue) light.color = color.Value; light.intensity = intensity; light.range = range; return light; }
         static ParticleSystem Particles(string name, Transform parent, Vector3 local)
         { var particles = Node(name, parent, local).AddComponent<ParticleSystem>(); var emission = particles.emission; emission.rateOverTime = 0f; return particles; }
         static AudioSource Sound(string name, Transform parent)
@@ -404,8 +391,8 @@ namespace ElraNix.Core
         static AudioClip Silence(string name, float seconds) => AudioClip.Create(name, Mathf.RoundToInt(22050 * seconds), 1, 22050, false);
 
         /// <summary>A pooled fuel piece: the root holds the pick box; its children are visuals without colliders.</summary>
-        static FuelItem Fuel(string name, Transform parent, Vector3 position, Vector3 size)
-        { var go = Node(name, parent, position); go.SetActive(false); var item = go.AddComponent<FuelItem>(); go.GetComponent<BoxCollider>().size = size; return item; }
+        static FuelItem Fuel(string name, Transform parent, Vector3 size)
+        { var go = Node(name, parent, Vector3.zero); go.SetActive(false); var item = go.AddComponent<FuelItem>(); go.GetComponent<BoxCollider>().size = size; return item; }
 
         static RectTransform Ui(string name, Transform parent, Vector2 anchor, Vector2 pivot, Vector2 position, Vector2 size)
         {

@@ -97,7 +97,7 @@ namespace ElraNix.UI
                 contextLabel.color = drag.Held && burn.PlacementWarning(drag.Held).Length > 0 ? Amber : Ivory;
             }
             stateLabel.color = critical ? new Color(1f, 0.47f, 0.28f) : Ivory;
-            SetIcon(stateIcon, critical ? CampIconKind.Flame : CampIconKind.Flame, critical ? new Color(1f, 0.52f, 0.28f) : new Color(0.62f, 0.79f, 0.34f));
+            SetIcon(stateIcon, CampIconKind.Flame, critical ? new Color(1f, 0.52f, 0.28f) : new Color(0.62f, 0.79f, 0.34f));
             // The tint goes red at heat 15 or less and amber at 65 or more. At heat 40 it is
             // halfway.
             heatFill.color = Color.Lerp(new Color(1f, 0.41f, 0.23f), Amber, Mathf.InverseLerp(15f, 65f, fire.Heat));
