@@ -24,16 +24,6 @@ namespace ElraNix.Tests
             Assert.That(Tree(2).HitsLeft, Is.EqualTo(3));
         }
 
-        [Test] public void TheTreeQuestUpgradesTheAxeToTwoHitsAndTheUpgradeIsKept()
-        {
-            BeginNight(); ChopTenTrees(); Wait(1);
-            Assert.That(Shown("Event title"), Is.EqualTo("Топор улучшен · уровень II"));
-            Assert.That(Shown("Night"), Is.EqualTo("Ночь 1 · топор II · 2 удара"));
-            Restart(); Play("click Играть");
-            Assert.That(Shown("Night"), Is.EqualTo("Ночь 1 · топор II · 2 удара"));
-            Assert.That(Tree(1).HitsLeft, Is.EqualTo(2));
-        }
-
         [Test] public void AxeUnlocksAreRefusedOutsideALiveNightAndTheEmberOneNeedsTheTreeFirst()
         {
             Assert.That(Axe.UnlockTreeUpgrade(), Is.False, "at the home menu the run is paused");

@@ -1,6 +1,9 @@
 using System;
 using System.IO;
 using System.Linq;
+using ElraNix.Core;
+using ElraNix.Events;
+using ElraNix.Fuel;
 using NUnit.Framework;
 using UnityEngine;
 
@@ -83,5 +86,42 @@ namespace ElraNix.Tests
                 Play("mouse " + ScreenOf(i % 2 == 0 ? right : left) + " 0.4", "wait 0.6");
             Play("up", "wait 0.5");
         }
+    }
+
+    /// <summary>Night helpers of the axe, event and quest tests.</summary>
+    public abstract class NightPlayTest : CampTest
+    {
+        protected static CampNightEvents Events => Find<CampNightEvents>();
+        protected static FuelConveyor Belt => Find<FuelConveyor>();
+        static bool Live => Run.Outcome == NightOutcome.Playing && !Run.Paused;
+        protected static EscapedEmber Ember(int n) => Named<EscapedEmber>("Ember " + n);
+        /// <summary>How many times the pool has put out papers, or logs: each new piece raises its item's Generation.</summary>
+        protected static int Issued(bool papers) => Find<FuelDragController>().Items.Where(i => i.TemplateKind == FuelKind.Paper == papers).Sum(i => i.Generation);
+        protected static void Wait(float s) => Play(FormattableString.Invariant($"wait {s}"));
+        /// <summary>Drags a paper, else a dry log, from the belt into a cooling fire with a free slot.</summary>
+        protected static void Feed()
+        {
+            var fuel = Fire.Heat < 75 && Find<FuelDragController>().OccupiedCount < 3 ? Loose(FuelKind.Paper) ?? (Fire.Heat > 40 ? Loose(FuelKind.DryLog) : null) : null;
+            if (fuel) Drag(fuel.name, "Campfire");
+        }
+        /// <summary>Plays on to that second of the night, feeding the fire as a player would.</summary>
+        protected static void Until(float second)
+        {
+            while (Run.Elapsed < second - .01f && Live) { if (second - Run.Elapsed > .5f) Feed(); Wait(Mathf.Min(1, second - Run.Elapsed)); }
+        }
+        /// <summary>Runs the night's own steps to that second without frames, keeping the fire up.</summary>
+        protected static void Advance(float second)
+        {
+            while (Run.Elapsed < second - 1e-4f && Live) { Fire.AddHeat(100); Run.AdvanceRun(Mathf.Min(5, second - Run.Elapsed)); }
+        }
+        /// <summary>Fells trees one after another until the tree quest counts ten, feeding the fire between trees.</summary>
+        protected static void ChopTenTrees()
+        {
+            var quest = Find<TreeChoppingQuest>();
+            for (int i = 0; i < 16 && quest.ChoppedCount < 10; i++) { Chop("Tree " + (i % 3 + 1)); Feed(); }
+            Assert.That(quest.ChoppedCount, Is.EqualTo(10));
+        }
+        /// <summary>Carries the ember that rests on the ground into the fire.</summary>
+        protected static void Rescue() => Drag(Events.embers.First(e => e.CanPick).name, "Campfire");
     }
 }

@@ -38,7 +38,6 @@ namespace ElraNix.Tests
             Assert.That(new[] { Shown("Music value"), Shown("Effects value") }, Is.EqualTo(new[] { "40%", "50%" }));
             Assert.That(Named<Toggle>("Fullscreen").isOn || Screen.fullScreen, Is.False);
             Assert.That(Find<BackgroundMusic>().Volume, Is.EqualTo(.4f).Within(1e-4));
-            Play("click Fullscreen");
         }
 
         [Test] public void StoredVolumesOutOfRangeComeBackClamped()

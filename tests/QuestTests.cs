@@ -20,7 +20,7 @@ namespace ElraNix.Tests
             Restart(); Play("click Ночь 2", "click Начать вторую ночь", "wait 0.5");
         }
 
-        [Test] public void TenFelledTreesCompleteTheTreeQuestAndDeliverItsLog()
+        [Test] public void TenFelledTreesCompleteTheTreeQuestDeliverItsLogAndUpgradeTheAxe()
         {
             BeginNight();
             Assert.That(Shown("Tree quest counter"), Is.EqualTo("0/10"));
@@ -31,6 +31,8 @@ namespace ElraNix.Tests
             Assert.That(Shown("Tree quest text"), Is.EqualTo("Выполнено · +20 жара"));
             Assert.That(Shown("Tree quest reward"), Is.EqualTo("Топор II · полено доставлено"));
             Assert.That(Issued(false) - logs, Is.EqualTo(felled + 1), "a log for each tree and one for the quest");
+            Assert.That(new[] { Shown("Event title"), Shown("Night") }, Is.EqualTo(new[] { "Топор улучшен · уровень II", "Ночь 1 · топор II · 2 удара" }));
+            Assert.That(Named<ChoppableTree>("Tree 4").HitsLeft, Is.EqualTo(2), "fewer hits for a fresh tree");
         }
 
         [Test] public void ABurningLogInTheTravelersBasketBringsALogAndAPaper()
