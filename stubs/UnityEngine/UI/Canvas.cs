@@ -61,12 +61,14 @@ namespace UnityEngine
 
     public static class RectTransformUtility
     {
-        // Without a camera the canvas is a screen-space overlay, whose world space is screen pixels: the
-        // point is carried along +z onto the rect's plane. The stand-in has no other canvases.
+        // A screen-space overlay's world space is screen pixels: a screen point is seen along +z.
+        // The stand-in has no other canvases.
+        internal static Ray OverlayRay(Vector2 screenPoint) => new Ray(new Vector3(screenPoint.x, screenPoint.y, -100f), Vector3.forward);
+
         public static bool ScreenPointToLocalPointInRectangle(RectTransform rect, Vector2 screenPoint, Camera cam, out Vector2 localPoint)
         {
             localPoint = Vector2.zero;
-            Ray ray = new Ray(new Vector3(screenPoint.x, screenPoint.y, -100f), Vector3.forward);
+            Ray ray = OverlayRay(screenPoint);
             if (!new Plane(rect.rotation * Vector3.back, rect.position).Raycast(ray, out float distance)) return false;
             localPoint = rect.InverseTransformPoint(ray.GetPoint(distance));
             return true;

@@ -145,8 +145,7 @@ namespace UnityEngine.EventSystems
             foreach (Canvas canvas in Engine.Live<Canvas>().Where(c => c.isActiveAndEnabled && c.isRootCanvas
                 && c.GetComponents<GraphicRaycaster>().Any(g => g.isActiveAndEnabled)))
             {
-                // A screen-space overlay: its world space is screen pixels, seen along +z.
-                Ray ray = new Ray(new Vector3(screenPoint.x, screenPoint.y, -100f), Vector3.forward);
+                Ray ray = RectTransformUtility.OverlayRay(screenPoint);
                 Transform t = canvas.transform;
                 Walk(t, t.TransformPoint(Vector3.zero), t.TransformVector(Vector3.right), t.TransformVector(Vector3.up), t.TransformVector(Vector3.forward), ray, ref top);
             }
