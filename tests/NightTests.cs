@@ -145,6 +145,9 @@ namespace ElraNix.Tests
             Assert.That(new[] { shelter.TryStore(Named<FuelItem>("Log 2")), shelter.TryStore(Named<FuelItem>("Log 3")) }, Is.EqualTo(new[] { true, false }), "two places");
             burn.MakeWet(Named<FuelItem>("Log 1")); Play("wait 1");
             Assert.That(shelter.ProgressAt(0), Is.EqualTo(.2f).Within(.01f), "soaked again, it starts over");
+            Drag("Log 1", "Campfire"); progress = shelter.ProgressAt(1); Drag("Log 2", "Shelter");
+            Assert.That(new[] { shelter.ItemAt(0), shelter.ItemAt(1) }, Is.EqualTo(new[] { null, Named<FuelItem>("Log 2") }), "put back from place 2, it stays there");
+            Assert.That(shelter.ProgressAt(1), Is.EqualTo(progress).Within(.01f));
         }
     }
 }

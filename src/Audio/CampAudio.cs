@@ -35,6 +35,7 @@ namespace ElraNix.Audio {
             events.EmberLaunched+=OnEmberPop;events.EmberRecovered+=OnEmberReturn;fire.HeatChanged+=OnHeat;
             fire.Restarted+=OnRestart;run.OutcomeChanged+=OnOutcome;
             foreach(ChoppableTree item in trees){item.Struck+=OnHit;item.Chopped+=OnFall;item.Regrowing+=OnRegrow;}
+            foreach(Button item in boundButtons)if(item)item.onClick.AddListener(UiClick);
         }
         void Start() {
             // Buttons only get onClick. Other selectables get CampControlSound, which keeps
@@ -53,7 +54,7 @@ namespace ElraNix.Audio {
             events.EmberLaunched-=OnEmberPop;events.EmberRecovered-=OnEmberReturn;fire.HeatChanged-=OnHeat;
             fire.Restarted-=OnRestart;run.OutcomeChanged-=OnOutcome;
             foreach(ChoppableTree item in trees)if(item){item.Struck-=OnHit;item.Chopped-=OnFall;item.Regrowing-=OnRegrow;}
-            foreach(Button item in boundButtons)if(item)item.onClick.RemoveListener(UiClick);boundButtons.Clear();
+            foreach(Button item in boundButtons)if(item)item.onClick.RemoveListener(UiClick);
             StopWorld();if(fireLoop)fireLoop.Stop();if(beltLoop)beltLoop.Stop();if(uiSource)uiSource.Stop();
             if(transitionSource)transitionSource.Stop();if(resultSource)resultSource.Stop();if(notificationSource)notificationSource.Stop();
         }

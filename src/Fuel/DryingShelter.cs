@@ -74,10 +74,11 @@ public sealed class DryingShelter : MonoBehaviour
     public bool TryStore(FuelItem item)
     {
         if (!item || item.Kind != FuelKind.WetLog || burn.IsLitInFire(item)) return false;
+        int own = System.Array.IndexOf(items, item);
         for (int i = 0; i < items.Length; i++)
         {
-            // The first empty slot, or the slot already holding this item, is taken.
-            if (items[i] != null && items[i] != item) continue;
+            // The slot already holding this item is taken, else the first empty slot.
+            if (own >= 0 ? i != own : items[i] != null) continue;
             // Re-storing the same item with an unchanged WetVersion keeps its progress. Anything
             // else starts at zero.
             if (items[i] != item || wetVersions[i] != item.WetVersion) elapsed[i] = 0f;
