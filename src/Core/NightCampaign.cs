@@ -101,7 +101,7 @@ namespace ElraNix.Core
             Place(menu.primaryButton.transform,316+rowOffset);Place(menu.settingsButton.transform,396+rowOffset);Place(menu.thirdButton.transform,476+rowOffset);Place(menu.tutorialButton.transform,556+rowOffset);
             Place(menu.homeCard.transform.Find("Hint"),(tutorial?648:568)+rowOffset);
             if(menu.HasRun)menu.subtitle.text="Пауза · ночь "+CurrentNight;
-            else if(showSelection){menu.primaryLabel.text=CurrentNight==1?"Начать первую ночь":"Начать вторую ночь";menu.description.text="Среди холода и темноты у тебя есть огонь.\nНе дай ему погаснуть.";}
+            else if(showSelection){menu.primaryLabel.text=CurrentNight==1?"Начать первую ночь":"Начать вторую ночь";menu.description.text=CampMenuController.MainDescription;}
             Tab(firstButton,CurrentNight==1);Tab(secondButton,CurrentNight==2);
         }
         /// <summary>

@@ -130,7 +130,7 @@ namespace ElraNix.UI
             thirdButton.gameObject.SetActive(hasRun || Application.platform != RuntimePlatform.WebGLPlayer);
             // Once the tutorial has been seen, the row "Повторить обучение"
             // gets its own line on the larger card.
-            bool canReplay = !hasRun && PlayerPrefs.GetInt("ElraNix.TutorialDone", 0) == 1;
+            bool canReplay = !hasRun && PlayerPrefs.GetInt(CampTutorial.SeenKey, 0) == 1;
             if (tutorialButton) tutorialButton.gameObject.SetActive(canReplay);
             ((RectTransform)homeCard.transform).sizeDelta = new Vector2(560f, canReplay ? 704f : 624f);
             var hint = homeCard.transform.Find("Hint") as RectTransform;

@@ -41,9 +41,9 @@ namespace ElraNix.Visuals
                 }
             }
             if (conveyor.Suspended) return;
-            // Speed divided by 0.115 gives radians per second; 57.2957795 converts to degrees.
+            // Speed divided by 0.115 gives radians per second; Rad2Deg converts to degrees.
             // Example: speed 0.23 gives 2 rad/s, about 114.6 degrees/s.
-            var degrees = conveyor.CurrentSpeed / 0.115f * 57.2957795f * Time.deltaTime;
+            var degrees = conveyor.CurrentSpeed / 0.115f * Mathf.Rad2Deg * Time.deltaTime;
             foreach (var roller in rollers)
             {
                 // Rollers mounted with local up facing away from world forward spin the opposite
