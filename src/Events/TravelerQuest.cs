@@ -111,7 +111,7 @@ namespace ElraNix.Events
             // Under pressure the long instructions give way to a short line, unless a rejection
             // message is still showing.
             if(active&&pressure&&run.Elapsed>=rejectedUntil)detail.text=fuel.Held?Hint(fuel.Held):phone?"Зажми ЛКМ на горящем полене в костре\nи отпусти в этой корзине":"Горящее полено из костра → в корзину";
-            ((RectTransform)card.transform).sizeDelta=new Vector2(440,pressure?184:224); ((RectTransform)detail.rectTransform).sizeDelta=new Vector2(392,pressure?56:108); ((RectTransform)reward.rectTransform).anchoredPosition=new Vector2(24,pressure?-144:-188);
+            ((RectTransform)card.transform).sizeDelta=new Vector2(440,pressure?184:224); detail.rectTransform.sizeDelta=new Vector2(392,pressure?56:108); reward.rectTransform.anchoredPosition=new Vector2(24,pressure?-144:-188);
             // The property block is created once and reused every frame.
             block ??= new MaterialPropertyBlock();
             block.SetColor("_BaseColor",fuel.Held&&CanGive(fuel.Held)?new Color(.55f,.85f,.4f):new Color(1,.65f,.25f)); targetRing.SetPropertyBlock(block); lantern.intensity=active?1.2f:.5f;

@@ -70,7 +70,6 @@ namespace ElraNix.Fuel
                 item.EnsureInitialized();
                 item.gameObject.SetActive(false);
             }
-            active = 0;
             foreach (FuelItem item in drag.Items)
             {
                 if (item.TemplateKind != FuelKind.Paper || active >= StartingPaperCount) continue;

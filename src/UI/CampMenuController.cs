@@ -154,7 +154,7 @@ namespace ElraNix.UI
             var group = overlay.GetComponent<CanvasGroup>();
             if (group && !overlay.GetComponent<CampWindowMotion>()) group.alpha = 1f;
             bool begin = !hasRun || run.Outcome != NightOutcome.Playing;
-            if (!hasRun || run.Outcome != NightOutcome.Playing) { run.SetPaused(false); fire.ResetFire(); hasRun = true; }
+            if (begin) { run.SetPaused(false); fire.ResetFire(); hasRun = true; }
             else run.SetPaused(false);
             settingsCard.SetActive(false); overlay.SetActive(false); gameHud.SetActive(true);
             if (EventSystem.current) EventSystem.current.SetSelectedGameObject(null);

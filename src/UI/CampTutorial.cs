@@ -5,7 +5,6 @@ using ElraNix.Tools;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
-using System;
 
 namespace ElraNix.UI
 {
@@ -58,7 +57,7 @@ namespace ElraNix.UI
         {
             fuel.PlacedInFire -= OnFuel;
             axe.Grabbed -= OnGrip;
-            if (fuel.PlacementRestriction == (Func<FuelItem, string>)RestrictPlacement)
+            if (fuel.PlacementRestriction == RestrictPlacement)
                 fuel.PlacementRestriction = null;
             fuel.PlacementRejected -= OnRejected;
             foreach (var tree in trees) if (tree) tree.Chopped -= OnChopped;
