@@ -147,8 +147,8 @@ namespace ElraNix.Audio {
     /// active, and it shares the UiClick cooldown.
     /// </summary>
     public sealed class CampControlSound:MonoBehaviour,UnityEngine.EventSystems.IPointerUpHandler,UnityEngine.EventSystems.ISubmitHandler,UnityEngine.EventSystems.IMoveHandler {
-        public CampAudio audio;void Tick(){if(audio&&audio.isActiveAndEnabled)audio.Play(CampSound.UiClick,true);}
-        public void OnPointerUp(UnityEngine.EventSystems.PointerEventData data){if(data.button==UnityEngine.EventSystems.PointerEventData.InputButton.Left)Tick();}
-        public void OnSubmit(UnityEngine.EventSystems.BaseEventData data)=>Tick();public void OnMove(UnityEngine.EventSystems.AxisEventData data)=>Tick();
+        public CampAudio audio;void Click(){if(audio&&audio.isActiveAndEnabled)audio.Play(CampSound.UiClick,true);}
+        public void OnPointerUp(UnityEngine.EventSystems.PointerEventData data){if(data.button==UnityEngine.EventSystems.PointerEventData.InputButton.Left)Click();}
+        public void OnSubmit(UnityEngine.EventSystems.BaseEventData data)=>Click();public void OnMove(UnityEngine.EventSystems.AxisEventData data)=>Click();
     }
 }

@@ -68,7 +68,7 @@ namespace ElraNix.Core
             // Target heat loss per second: 2.5 until 30 s, then rising to 5 at 75, 9 at 120, 12 at
             // 150 and 13.5 at 180. InverseLerp clamps, so it holds 13.5 after 180. At 97.5 s it is
             // 7.
-            float maleficLoss=seconds<30?2.5f
+            float targetLoss=seconds<30?2.5f
                 : seconds<75
                 ? Mathf.Lerp(2.5f,5,Mathf.InverseLerp(30,75,seconds))
                 : seconds<120
@@ -78,7 +78,7 @@ namespace ElraNix.Core
                 : Mathf.Lerp(12,13.5f,Mathf.InverseLerp(150,180,seconds));
             // Expressed as a multiplier of the fire's base loss rate, so that base rate times
             // multiplier gives the target above.
-            fire.HeatLossMultiplier=maleficLoss/fire.HeatLossPerSecond;
+            fire.HeatLossMultiplier=targetLoss/fire.HeatLossPerSecond;
             // Between 30 and 150 s the speed goes 1→1.5 and the interval .95→.85. At 90 s these
             // are 1.25 and .9.
             conveyor.SpeedMultiplier=Mathf.Lerp(1,1.5f,Mathf.InverseLerp(30,150,seconds));

@@ -78,7 +78,7 @@ namespace ElraNix.UI
         /// Maps unit coordinates into the largest square centred in the rect. For a 200x100 rect
         /// centred at the origin, (0,0) maps to (-50,-50) and (1,1) maps to (50,50).
         /// </summary>
-        Vector2 P(Vector2 p)
+        Vector2 ToRect(Vector2 p)
         {
             Rect r = GetPixelAdjustedRect();
             float m = Mathf.Min(r.width, r.height);
@@ -100,7 +100,7 @@ namespace ElraNix.UI
             var remaining = new List<int>();
             for (int i = 0; i < points.Length; i++)
             {
-                target.AddVert(P(points[i]), tint, Vector2.zero);
+                target.AddVert(ToRect(points[i]), tint, Vector2.zero);
                 // Clockwise input is walked in reverse so ear clipping always sees
                 // counter-clockwise order and can test convexity by the sign of Cross.
                 remaining.Add(area > 0 ? i : points.Length - 1 - i);
@@ -152,7 +152,7 @@ namespace ElraNix.UI
                 float length = feather / Mathf.Max(0.4f, Vector2.Dot(normal, outA));
                 // The outer ring has the same colour at zero alpha, so the edge fades out instead
                 // of aliasing.
-                target.AddVert(P(points[i]) + normal * length, new Color(tint.r, tint.g, tint.b, 0f), Vector2.zero);
+                target.AddVert(ToRect(points[i]) + normal * length, new Color(tint.r, tint.g, tint.b, 0f), Vector2.zero);
             }
             for (int i = 0; i < points.Length; i++)
             {

@@ -44,11 +44,11 @@ namespace ElraNix.UI
             if(capturing||!Application.isPlaying||!ExternallyVisible()||Opacity(transform)<.02f)return;
             var canvas=GetComponentInParent<Canvas>();if(!canvas)return;
             var root=(RectTransform)canvas.rootCanvas.transform;if(!staging){staging=new GameObject("Window fade staging",typeof(RectTransform)).GetComponent<RectTransform>();staging.SetParent(root,false);staging.gameObject.SetActive(false);}
-            var sourceRect=(RectTransform)transform;var targetMarkers=GetComponentsInChildren<Graphic>(true);var initialAlpha=new float[targetMarkers.Length];
+            var sourceRect=(RectTransform)transform;var sourceGraphics=GetComponentsInChildren<Graphic>(true);var initialAlpha=new float[sourceGraphics.Length];
             // Alphas are read before cloning and later matched to the copy's graphics by index.
             // This relies on GetComponentsInChildren returning the same order for the source and
             // the clone.
-            for(var i=0;i<targetMarkers.Length;i++)initialAlpha[i]=Opacity(targetMarkers[i].transform);GameObject ghost=null;capturing=true;
+            for(var i=0;i<sourceGraphics.Length;i++)initialAlpha[i]=Opacity(sourceGraphics[i].transform);GameObject ghost=null;capturing=true;
             try
             {
                 // The staging parent is inactive, so the clone's behaviours never get OnEnable. It
@@ -70,8 +70,8 @@ namespace ElraNix.UI
                 // into its own group.
                 var outsideAlpha=1f;for(var parent=transform.parent;parent;parent=parent.parent)foreach(var group in parent.GetComponents<CanvasGroup>())outsideAlpha*=group.alpha;
                 var copyGroup=ghost.GetComponent<CanvasGroup>();if(!copyGroup)copyGroup=ghost.AddComponent<CanvasGroup>();copyGroup.alpha*=outsideAlpha;copyGroup.interactable=false;copyGroup.blocksRaycasts=false;
-                var markers=ghost.GetComponentsInChildren<Graphic>(true);foreach(var marker in markers)marker.raycastTarget=false;
-                ghost.SetActive(true);for(var i=0;i<markers.Length&&i<initialAlpha.Length;i++)markers[i].canvasRenderer.SetAlpha(initialAlpha[i]);
+                var copyGraphics=ghost.GetComponentsInChildren<Graphic>(true);foreach(var graphic in copyGraphics)graphic.raycastTarget=false;
+                ghost.SetActive(true);for(var i=0;i<copyGraphics.Length&&i<initialAlpha.Length;i++)copyGraphics[i].canvasRenderer.SetAlpha(initialAlpha[i]);
                 ghost.AddComponent<CampWindowGhost>().Begin(copyGroup,exitSeconds);
             }
             catch{if(ghost)Destroy(ghost);throw;}

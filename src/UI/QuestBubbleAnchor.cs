@@ -43,7 +43,7 @@ namespace ElraNix.UI
             return local;
         }
 
-        private static float Area(Rect a,Rect b)=>Mathf.Max(0,Mathf.Min(a.xMax,b.xMax)-Mathf.Max(a.xMin,b.xMin))*Mathf.Max(0,Mathf.Min(a.yMax,b.yMax)-Mathf.Max(a.yMin,b.yMin));
+        private static float OverlapArea(Rect a,Rect b)=>Mathf.Max(0,Mathf.Min(a.xMax,b.xMax)-Mathf.Max(a.xMin,b.xMin))*Mathf.Max(0,Mathf.Min(a.yMax,b.yMax)-Mathf.Max(a.yMin,b.yMin));
 
         public void Reposition()
         {
@@ -98,7 +98,7 @@ namespace ElraNix.UI
                 var value=(center-anchor).sqrMagnitude;
                 // Each unit of overlap costs 10000, the same as 100 units of distance from the
                 // anchor. Any sizeable overlap therefore loses to a longer move.
-                foreach(var obstacle in obstacles)value+=Area(candidate,obstacle)*10000f;
+                foreach(var obstacle in obstacles)value+=OverlapArea(candidate,obstacle)*10000f;
                 // The strict comparison keeps the earliest best candidate on a tie, and the
                 // unclamped anchor is tried first.
                 if(value<score){score=value;best=center;}
